@@ -129,7 +129,7 @@ public class GrenadeThrower : MonoBehaviour
 
     private bool CanThrow()
     {
-        if (input.Mode != InputReader.InputMode.Gameplay)
+        if (input.Mode != InputMode.Gameplay)
             return false;
         return !playerHealth.IsDead && Count > 0 && Time.time >= nextThrowTime;
     }

@@ -62,12 +62,12 @@ public class MineManager : MonoBehaviour
 
     void Start() => previewRenderer.gameObject.SetActive(false);
 
-    public bool TryBuild(MineKind kind = MineKind.Landmine)
+    public bool TryBuild(MineKind kind = MineKind.Impact)
     {
         int price = config.TrapPrice(kind);
         // CanBuild is checked first, so no money is spent when building is blocked.
         if (!CanBuild || !wallet.TrySpend(price)) return false;
-        Mine prefab = kind == MineKind.Landmine ? minePrefab : ExtraContent.Instance.TrapPrefab(kind);
+        Mine prefab = kind == MineKind.Impact ? minePrefab : ExtraContent.Instance.TrapPrefab(kind);
         carriedPrice = price;
 
         var mine = Instantiate(prefab, carryAnchor.position, Quaternion.identity);

@@ -305,7 +305,7 @@ public class NetActors : MonoBehaviour
             case Kind.Mine:
             {
                 var kind = (MineKind)info.Subtype;
-                Mine prefab = kind == MineKind.Mine ? mines.MinePrefab : ExtraContent.Instance.TrapPrefab(kind);
+                Mine prefab = kind == MineKind.Impact ? mines.MinePrefab : ExtraContent.Instance.TrapPrefab(kind);
                 Mine mine = Instantiate(prefab, info.Position, rotation);
                 mine.MakeProxy();
                 mine.SetPlaced(true);

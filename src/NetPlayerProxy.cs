@@ -207,7 +207,7 @@ public class NetPlayerProxy : MonoBehaviour
     {
         if (view < 0 || view >= weapons.Length) return;
         WeaponData weapon = weapons[view];
-        if (weapon.FireType != ShotType.Projectile) return;
+        if (weapon.FireType != WeaponFireType.Projectile) return;
 
         Bullet prefab = weapon.BulletPrefab != null ? weapon.BulletPrefab : defaultBullet;
         for (int i = 0; i < weapon.Pellets; i++)

@@ -670,7 +670,7 @@ public class Soldier : MonoBehaviour
             foreach (var turret in turretManager.Turrets)
             {
                 // Locked turrets and proxies are never repair targets.
-                if (turret != null && !turret.IsProxy && turret.State != Turret.TurretState.Locked)
+                if (turret != null && !turret.IsProxy && turret.State != TurretState.Locked)
                 {
                     ConsiderRepair(turret.Health, turret.GetComponentInChildren<Collider>(), ref best);
                 }

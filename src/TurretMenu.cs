@@ -158,7 +158,7 @@ public class TurretMenu : BenchMenu
 
         // Trap cards follow MineKind values in the same way: RefreshTraps marks trapCards[i] as
         // selected when i equals (int)selectedTrap.
-        trapCards[0].Button.onClick.AddListener(() => selectedTrap = MineKind.Landmine);
+        trapCards[0].Button.onClick.AddListener(() => selectedTrap = MineKind.Impact);
         trapCards[1].Button.onClick.AddListener(() => selectedTrap = MineKind.Claymore);
         trapCards[2].Button.onClick.AddListener(() => selectedTrap = MineKind.C4);
         trapCards[3].Button.onClick.AddListener(() => selectedTrap = MineKind.Dynamite);
@@ -519,7 +519,7 @@ public class TurretMenu : BenchMenu
                   : selectedTrap == MineKind.Dynamite ? content.DynamiteBlast
                   : explosives.MineBlast;
 
-        trapCards[0].Set("Mayın",    $"Hasar {explosives.MineBlast.CenterDamage:0} · ${shop.TrapPrice(MineKind.Landmine)}", "");
+        trapCards[0].Set("Mayın",    $"Hasar {explosives.MineBlast.CenterDamage:0} · ${shop.TrapPrice(MineKind.Impact)}", "");
         trapCards[1].Set("Claymore", $"Yönlü · ${shop.TrapPrice(MineKind.Claymore)}", "");
         trapCards[2].Set("C4",       $"X ile patlar · ${shop.TrapPrice(MineKind.C4)}", "");
         trapCards[3].Set("Dinamit",  $"{content.DynamiteFuse:0} sn fitil · ${shop.TrapPrice(MineKind.Dynamite)}", "");

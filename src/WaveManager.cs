@@ -241,7 +241,7 @@ public class WaveManager : MonoBehaviour
         if (!enabled || !IsBreak) return;
         if (replica)
         {
-            NetSession.Instance.Send(NetMsg.WaveStartRequest, (ref FastBufferWriter w) => { }, NetworkDelivery.ReliableFragmentedSequenced, ulong.MaxValue);
+            NetSession.Instance.Send(NetMsg.NextWaveRequest, (ref FastBufferWriter w) => { }, NetworkDelivery.ReliableFragmentedSequenced, ulong.MaxValue);
             return;
         }
         // Erken başlatma: kalan mola süresine göre 0–1 arası oran
