@@ -1,0 +1,13 @@
+// The project's build settings: the scenes in build order, each built in code.
+using UnityEngine;
+
+namespace GameHost
+{
+    internal static class Scenes
+    {
+        public static void Register()
+        {
+            Engine.RegisterScene("MainMenu", MenuScene.Build);
+        }
+    }
+}

@@ -1,0 +1,43 @@
+// Runs the program as its start does (the built host), with typed commands on standard input and a fresh data folder.
+using System;
+using System.Diagnostics;
+using System.IO;
+
+namespace Game.Tests
+{
+    internal static class HostRun
+    {
+        public static string NewDataDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        /// <summary>Starts the host with the commands as its input and returns what it printed.</summary>
+        public static string Run(string commands, string dataDir = null, params string[] args)
+        {
+            Process process = Start(dataDir ?? NewDataDir(), args);
+            process.StandardInput.Write(commands.Replace("\r", ""));
+            process.StandardInput.Close();
+            string output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            return output;
+        }
+
+        public static Process Start(string dataDir, params string[] args)
+        {
+            var info = new ProcessStartInfo("dotnet")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                UseShellExecute = false,
+                StandardOutputEncoding = System.Text.Encoding.UTF8,
+            };
+            info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
+            foreach (string arg in args) info.ArgumentList.Add(arg);
+            info.Environment["GAME_DATA_DIR"] = dataDir;
+            return Process.Start(info);
+        }
+    }
+}
