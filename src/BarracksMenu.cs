@@ -73,7 +73,7 @@ public class BarracksMenu : BenchMenu
 
     /// <summary>
     /// Only one soldier of each type can be on the field, so a type already there is not bought
-    /// again. The price is spent first and the soldier spawns at its slot by the barracks.
+    /// again. The price is spent first; the soldier spawns at its type's slot by the spawn point.
     /// </summary>
     private void Recruit()
     {
@@ -111,7 +111,7 @@ public class BarracksMenu : BenchMenu
         // Only the first reason that blocks recruiting is shown.
         hintText.text = onField ? "Bu asker zaten sahada; her türden bir asker olabilir."
             : !wallet.CanAfford(chosenPrice) ? "Yeterli paran yok."
-            : "Asker kışlanın önünde doğar.";
+            : "Asker, kışlanın çıkış noktasında doğar.";
 
         upgradePage.Refresh();
     }
