@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.Rendering.ShadowCastingMode: a renderer's held shadow setting.
+namespace UnityEngine.Rendering
+{
+    public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
+}
