@@ -1,29 +1,24 @@
 // Stand-in for UnityEngine.Camera: perspective and orthographic projection from the camera's transform onto the
 // 1920 x 1080 screen; nothing is drawn.
-using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
     public class Camera : Behaviour
     {
-        private static readonly List<Camera> enabledCameras = new List<Camera>();
-
         [SerializeField] private float m_FieldOfView = 60f;
         [SerializeField] private float m_NearClipPlane = 0.3f;
         [SerializeField] private bool m_Orthographic;
         [SerializeField] private float m_OrthographicSize = 5f;
 
-        /// <summary>The first enabled camera tagged "MainCamera".</summary>
-        public static Camera main => enabledCameras.Find(c => c.CompareTag("MainCamera"));
+        /// <summary>The first enabled camera tagged "MainCamera" on an active object.</summary>
+        public static Camera main => Engine.FindAll<Camera>(false).FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
 
         public float fieldOfView { get => m_FieldOfView; set => m_FieldOfView = value; }
         public float nearClipPlane { get => m_NearClipPlane; set => m_NearClipPlane = value; }
         public bool orthographic { get => m_Orthographic; set => m_Orthographic = value; }
         public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
         public float aspect => Screen.width / (float)Screen.height;
-
-        private void OnEnable() => enabledCameras.Add(this);
-        private void OnDisable() => enabledCameras.Remove(this);
 
         /// <summary>Half the view's height at distance 1 (perspective) or in world units (orthographic).</summary>
         private float HalfHeight => m_Orthographic ? m_OrthographicSize : (float)System.Math.Tan(m_FieldOfView * 0.5f * Mathf.Deg2Rad);
