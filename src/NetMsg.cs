@@ -27,6 +27,9 @@ public enum NetMsg : byte
     GameOver,
     NextWaveRequest,
 
+    // The host's score table (NetScoreboard)
+    Scoreboard,
+
     // Turrets, barricades, mines, soldiers and drones (NetActors)
     Structure,
     StructureRequest,

@@ -20,6 +20,8 @@ namespace UnityEngine
         [SerializeField] private bool m_PlayOnAwake = true;
         [SerializeField] private bool m_Loop;
         [SerializeField] private float m_SpatialBlend;
+        [SerializeField] private float m_Pitch = 1f;
+        [SerializeField] private int m_Priority = 128;
         private float playedAt = float.NegativeInfinity;
 
         public AudioClip clip { get => m_Clip; set => m_Clip = value; }
@@ -27,6 +29,8 @@ namespace UnityEngine
         public bool playOnAwake { get => m_PlayOnAwake; set => m_PlayOnAwake = value; }
         public bool loop { get => m_Loop; set => m_Loop = value; }
         public float spatialBlend { get => m_SpatialBlend; set => m_SpatialBlend = value; }
+        public float pitch { get => m_Pitch; set => m_Pitch = value; }
+        public int priority { get => m_Priority; set => m_Priority = value; }
 
         public bool isPlaying
             => isActiveAndEnabled && m_Clip != null && (m_Loop ? playedAt > float.NegativeInfinity : Time.unscaledTime < playedAt + m_Clip.length);
@@ -42,5 +46,8 @@ namespace UnityEngine
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume = 1f) { }
     }
 
-    public class AudioListener : Behaviour { }
+    public class AudioListener : Behaviour
+    {
+        public static float volume { get; set; } = 1f;
+    }
 }
