@@ -286,7 +286,7 @@ public class WeaponMarketMenu : BenchMenu
                 title: GetTitle(entry),
                 tags: GetTags(entry),
                 category: GetCategory(entry),
-                icon: GetIcon(entry),
+                iconSprite: GetIcon(entry),
                 iconLabel: GetIconLabel(entry),
                 price: price,
                 priceColor: priceColor,

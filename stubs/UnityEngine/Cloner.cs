@@ -24,7 +24,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized) continue;
+                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
                     if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                     if (!IsSerializable(f.FieldType)) continue;
                     fields.Add(f);
@@ -112,6 +112,14 @@ namespace UnityEngine
             foreach (Component c in clone.Components)
                 if (!(c is Transform)) Engine.Added(c);
             return clone;
+        }
+
+        /// <summary>Gives null serialized fields the values Unity's deserialization gives them (empty, or a new instance).</summary>
+        internal static void Normalize(object target)
+        {
+            foreach (FieldInfo f in Fields(target.GetType()))
+                if (f.GetValue(target) == null && !typeof(Object).IsAssignableFrom(f.FieldType))
+                    f.SetValue(target, CloneValue(null, f.FieldType, null, 0));
         }
 
         private static void CopyFields(object source, object target, Dictionary<Object, Object> map, int depth)

@@ -182,7 +182,14 @@ namespace UnityEngine
             ActiveScene = new Scene(nextSceneHandle++, scenes[index].name, index);
             Time.LevelLoaded();
             deferDepth++;
-            try { Guard(scenes[index].build); }
+            try
+            {
+                Guard(scenes[index].build);
+                // A scene's objects come from its file: serialized fields are never null there.
+                foreach (GameObject go in objects.ToArray())
+                    foreach (Component c in go.Components)
+                        if (go.SceneHandle == ActiveScene.handle && c is MonoBehaviour && c.GetType().Assembly != typeof(Engine).Assembly) Cloner.Normalize(c);
+            }
             finally { EndDefer(); }
             SceneManager.RaiseSceneLoaded(ActiveScene);
         }

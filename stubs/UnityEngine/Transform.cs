@@ -180,6 +180,8 @@ namespace UnityEngine
             else rotation = q * rotation;
         }
 
+        public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
+
         public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo)
             => Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
 
