@@ -7,7 +7,9 @@ namespace GameHost
     {
         public static void Register()
         {
+            Parts.NameLayers();
             Engine.RegisterScene("MainMenu", MenuScene.Build);
+            BattleScene.Register();
         }
     }
 }
