@@ -20,6 +20,8 @@ public class DebugFirstPersonView : MonoBehaviour
     private float savedNearClip;
 
     private void Awake() => cam = GetComponent<Camera>();
+    private void OnEnable() => input.DebugViewPressed += Toggle;
+    private void OnDisable() => input.DebugViewPressed -= Toggle;
 
     /// <summary>
     /// Entering saves rotation, field of view and near clip so that leaving restores them. Position

@@ -21,6 +21,8 @@ public class Wallet : MonoBehaviour
     private const int AdminMoney = 999999;
     [SerializeField]
     private WaveManager waveManager;
+    [SerializeField]
+    private DifficultyConfig difficultyConfig;
     public int Money { get; private set; }
 
     public event Action<int> MoneyChanged;
@@ -30,6 +32,7 @@ public class Wallet : MonoBehaviour
 
     private void Start()
     {
+        RewardMultiplier = difficultyConfig.Get(GameSession.Difficulty).MoneyMultiplier;
         // Skipped on replicas, where Add would only send a network request and would not change
         // Money.
         if (Net.IsReplica)

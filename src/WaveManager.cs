@@ -14,6 +14,7 @@ public class WaveManager : MonoBehaviour
     [SerializeField] private InputReader input;
     [SerializeField] private Zombie zombiePrefab;
     [SerializeField] private Transform[] spawnPoints;
+    [SerializeField] private DifficultyConfig difficultyConfig;
 
     [Header("Zorluk")]
     [SerializeField] private int firstWaveZombies = 5;
@@ -167,6 +168,8 @@ public class WaveManager : MonoBehaviour
         if (tankPrefab != null) yield return tankPrefab;
         if (specialZombies != null)
             foreach (SpecialZombie s in specialZombies) yield return s.prefab;
+        if (ExtraContent.Instance != null && ExtraContent.Instance.Zombies != null)
+            foreach (ExtraContent.ExtraZombie z in ExtraContent.Instance.Zombies) yield return z.prefab;
     }
 
     public BossConfig BossConfigAsset => bossConfig;
@@ -183,6 +186,8 @@ public class WaveManager : MonoBehaviour
 
     private void Start()
     {
+        DifficultyConfig.Settings level = difficultyConfig.Get(GameSession.Difficulty);
+        SetDifficulty(level.ZombieCountMultiplier, level.ZombieSpeedMultiplier);
         // BecomeReplica must be called before Start for this to take effect.
         if (replica) return; // Dalgayı sunucu başlatır; bu istemcide zombisi çıkaracak taraf yok
         if (spawnPoints == null || spawnPoints.Length == 0)

@@ -216,11 +216,11 @@ namespace GameHost
             b.Camera.GetComponent<DebugFirstPersonView>().Set("input", b.Input).Set("topDownCamera", b.Camera.GetComponent<TopDownCamera>())
                 .Set("player", b.Movement);
             b.Generator.Set("gameManager", b.GameManager);
-            b.Waves.Set("input", b.Input).Set("zombiePrefab", Prefabs.Zombie).Set("tankPrefab", Prefabs.Tank)
+            b.Waves.Set("input", b.Input).Set("difficultyConfig", Configs.Difficulty).Set("zombiePrefab", Prefabs.Zombie).Set("tankPrefab", Prefabs.Tank)
                 .Set("bossConfig", Configs.Boss)
                 .Set("specialZombies", Wire.ArrayOf(Wire.New(typeof(WaveManager), "SpecialZombie").GetType(),
                     Wire.New(typeof(WaveManager), "SpecialZombie", ("prefab", Prefabs.Brute), ("firstWave", 6))));
-            b.Wallet.Set("waveManager", b.Waves);
+            b.Wallet.Set("waveManager", b.Waves).Set("difficultyConfig", Configs.Difficulty);
             b.Shop.Set("config", Configs.Shop).Set("wallet", b.Wallet).Set("waveManager", b.Waves).Set("playerWeapon", b.Weapon)
                 .Set("playerHealth", b.PlayerHealth).Set("generatorHealth", b.Generator.GetComponent<Health>())
                 .Set("grenadeThrower", b.Grenades).Set("droneManager", b.Drones).Set("advancedDroneManager", b.AdvancedDrones);

@@ -84,7 +84,7 @@ namespace GameHost
             Configs.Extra
                 .Set("zombies", new[]
                 {
-                    Extra(Runner, 4, 2, 2), Extra(Brute, 7, 1, 3), Extra(Exploder, 5, 1, 3), Extra(Spitter, 8, 1, 3),
+                    Extra(Runner, 4, 2, 2), Extra(Exploder, 5, 1, 3), Extra(Spitter, 8, 1, 3),
                 })
                 .Set("medkitPrefab", Pickup("Medkit", new Color(1f, 0.2f, 0.2f)))
                 .Set("doubleMoneyPrefab", Pickup("DoubleMoney", new Color(1f, 0.85f, 0.2f)))
