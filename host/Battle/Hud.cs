@@ -25,8 +25,10 @@ namespace GameHost
             GameObject generator = Ui.Panel(c, "GeneratorHud");
             generator.AddComponent<GeneratorHUD>().Set("generator", b.Generator).Set("fill", Ui.Bar(generator.transform, "GeneratorBar"))
                 .Set("warning", Ui.Text(generator.transform, "GeneratorWarning", "JENERATÖR SALDIRI ALTINDA!").gameObject);
-            Image arrow = Ui.Image(c, "GeneratorArrow");
-            arrow.gameObject.AddComponent<GeneratorIndicator>().Set("generator", b.Generator).Set("arrow", (RectTransform)arrow.transform);
+            // The indicator hides and shows its arrow, so it sits on a parent that stays active.
+            GameObject indicator = Ui.Panel(c, "GeneratorIndicator");
+            Image arrow = Ui.Image(indicator.transform, "GeneratorArrow");
+            indicator.AddComponent<GeneratorIndicator>().Set("generator", b.Generator).Set("arrow", (RectTransform)arrow.transform);
             GameObject stamina = Ui.Panel(c, "Stamina");
             stamina.AddComponent<StaminaBar>().Set("movement", b.Movement).Set("fill", Ui.Bar(stamina.transform, "StaminaBar"));
             Image cross = Ui.Image(c, "Crosshair");
