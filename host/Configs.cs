@@ -20,24 +20,26 @@ namespace GameHost
 
         // The weapons: a sidearm, and the market's offers in its order (price 0 is given at the start).
         public static readonly WeaponData Pistol = Weapon("Pistol", "Tabanca", WeaponCategory.Light, WeaponFireType.Projectile,
-            damage: 20f, rate: 4f, automatic: false, range: 25f, magazine: 12, reload: 1.2f, casing: CasingType.Pistol);
+            damage: 20f, rate: 4f, automatic: false, range: 25f, magazine: 12, reload: 1.2f, casing: CasingType.Pistol)
+            .Set("tags", "HAFİF · YARI OTOMATİK").Set("description", "Her tıkta bir mermi; şarjörü küçük ama hep yanında.");
         public static readonly WeaponData Rifle = Weapon("Rifle", "Tüfek", WeaponCategory.Automatic, WeaponFireType.Projectile,
-            damage: 22f, rate: 10f, automatic: true, range: 28f, magazine: 30, reload: 1.5f, casing: CasingType.Rifle);
+            damage: 22f, rate: 10f, automatic: true, range: 28f, magazine: 30, reload: 1.5f, casing: CasingType.Rifle)
+            .Set("tags", "OTOMATİK · ORTA MENZİL").Set("description", "Basılı tutunca seri ateş eder.");
         public static readonly WeaponData Shotgun = Weapon("Shotgun", "Pompalı", WeaponCategory.Light, WeaponFireType.Projectile,
             damage: 14f, rate: 1.5f, automatic: false, range: 12f, magazine: 8, reload: 2f, casing: CasingType.Shell)
-            .Set("pellets", 6).Set("spreadAngle", 24f);
+            .Set("pellets", 6).Set("spreadAngle", 24f).Set("tags", "HAFİF · SAÇMA").Set("description", "Yakında bir atışta altı saçma.");
         public static readonly WeaponData Minigun = Weapon("Minigun", "Minigun", WeaponCategory.Heavy, WeaponFireType.Projectile,
             damage: 18f, rate: 16f, automatic: true, range: 26f, magazine: 120, reload: 3f, casing: CasingType.Rifle)
-            .Set("spinUpTime", 0.4f).Set("moveSpeedMultiplier", 0.75f);
+            .Set("spinUpTime", 0.4f).Set("moveSpeedMultiplier", 0.75f).Set("tags", "AĞIR · SERİ").Set("description", "Dönmeye başlayınca durmadan atar; taşırken yavaşlarsın.");
         public static readonly WeaponData Launcher = Weapon("GrenadeRifle", "Bombaatar Tüfek", WeaponCategory.Heavy, WeaponFireType.Projectile,
             damage: 24f, rate: 8f, automatic: true, range: 28f, magazine: 30, reload: 1.8f, casing: CasingType.Rifle)
-            .Set("hasGrenadeLauncher", true);
+            .Set("hasGrenadeLauncher", true).Set("tags", "AĞIR · BOMBA ATAR").Set("description", "Sağ tıkla el bombası stoğundan bomba fırlatır.");
         public static readonly WeaponData Flamethrower = Weapon("Flamethrower", "Alev Silahı", WeaponCategory.Heavy, WeaponFireType.Flame,
             damage: 6f, rate: 10f, automatic: true, range: 7f, magazine: 100, reload: 2.5f, casing: CasingType.Pistol)
-            .Set("spreadAngle", 40f);
+            .Set("spreadAngle", 40f).Set("tags", "AĞIR · ALEV").Set("description", "Önündeki koniyi yakar.");
         public static readonly WeaponData Sword = Weapon("Sword", "Kılıç", WeaponCategory.Light, WeaponFireType.Melee,
             damage: 60f, rate: 2f, automatic: false, range: 2.2f, magazine: 0, reload: 0f, casing: CasingType.Pistol)
-            .Set("spreadAngle", 140f);
+            .Set("spreadAngle", 140f).Set("tags", "HAFİF · YAKIN DÖVÜŞ").Set("description", "Önündeki yayı biçer; mermisi bitmez.");
 
         public static readonly WeaponData[] Weapons = { Pistol, Rifle, Shotgun, Minigun, Launcher, Flamethrower, Sword };
 

@@ -241,8 +241,8 @@ namespace GameHost
             b.Mines.Set("config", Configs.Shop).Set("wallet", b.Wallet).Set("gameManager", b.GameManager).Set("input", b.Input)
                 .Set("playerMovement", b.Movement).Set("minePrefab", Prefabs.Mine).Set("carryAnchor", anchor)
                 .Set("previewRenderer", preview).Set("previewValid", Prefabs.PreviewValid).Set("previewInvalid", Prefabs.PreviewInvalid);
-            b.Drones.Set("dronePrefab", Prefabs.Drone).Set("player", b.Player.transform).Set("gameManager", b.GameManager);
-            b.AdvancedDrones.Set("dronePrefab", Prefabs.AdvancedDrone).Set("player", b.Player.transform).Set("gameManager", b.GameManager);
+            b.Drones.Set("dronePrefab", Prefabs.Drone).Set("maxDrones", 2).Set("player", b.Player.transform).Set("gameManager", b.GameManager);
+            b.AdvancedDrones.Set("dronePrefab", Prefabs.AdvancedDrone).Set("maxDrones", 2).Set("player", b.Player.transform).Set("gameManager", b.GameManager);
 
             var covers = new List<CoverPoint>();
             foreach (Vector3 at in new[] { new Vector3(-4f, 0f, 4f), new Vector3(4f, 0f, 4f) })

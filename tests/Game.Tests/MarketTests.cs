@@ -75,7 +75,8 @@ namespace Game.Tests
             Assert.StartsWith("125 / 125", screens[3]);
             Assert.Equal("TÜFEK", BenchWalk.Text(screens[3], "HUD/Hud/WeaponName"));
             Assert.Equal("x3", BenchWalk.Text(screens[3], "HUD/Grenades/GrenadeCount"));
-            Assert.Equal("DRONE SINIRI DOLU", BenchWalk.Text(screens[3], Panel + "/MarketDetail/MarketBuy/Label"));
+            // The second drone of a type costs twice the first.
+            Assert.Equal("$800", BenchWalk.Text(screens[3], Panel + "/MarketDetail/MarketBuy/Price"));
             Assert.Contains("Drone(Clone)", screens[3]);
             Assert.DoesNotContain(Panel, screens[4]);
         }
