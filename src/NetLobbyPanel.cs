@@ -149,6 +149,9 @@ public class NetLobbyPanel : MonoBehaviour
 
     void Update()
     {
+        // A session that closes while the panel is open (a refused join, a lost room) leaves its
+        // reason too; it is shown as Start shows it.
+        if (!string.IsNullOrEmpty(NetSession.LastCloseReason)) Start();
         NetSession session = NetSession.Instance;
         // Being a host (listening) or a connected client both count as in a room. The idle and
         // room groups are switched every frame, so exactly one of them is visible.

@@ -74,6 +74,8 @@ namespace Unity.Services.Relay
                 while (File.Exists(CodeFile(code)));
                 allocation.CodeFile = CodeFile(code);
                 File.WriteAllText(allocation.CodeFile, allocation.Port + " " + Environment.ProcessId);
+                // A process that ends without stopping its host takes its code with it all the same.
+                AppDomain.CurrentDomain.ProcessExit += (sender, e) => Release(allocation);
                 return Task.FromResult(code);
             }
 
@@ -114,6 +116,7 @@ namespace Unity.Services.Relay
         internal static void Release(Allocation allocation)
         {
             if (allocation.CodeFile != null) File.Delete(allocation.CodeFile);
+            allocation.CodeFile = null;
         }
     }
 

@@ -79,7 +79,9 @@ namespace UnityEngine
 
     public static class Application
     {
-        public static string version => "1.0";
+        /// <summary>The build's version, "1.0"; GAME_VERSION, if set, stands for another build's.</summary>
+        public static string version =>
+            string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_VERSION")) ? "1.0" : Environment.GetEnvironmentVariable("GAME_VERSION");
         public static bool runInBackground { get; set; }
         public static bool isPlaying => true;
 

@@ -25,7 +25,10 @@ namespace Game.Tests
             return output;
         }
 
-        public static Process Start(string dataDir, params string[] args)
+        public static Process Start(string dataDir, params string[] args) => Start(dataDir, null, args);
+
+        /// <summary>As Start, with environment variables (name, value) set for the program.</summary>
+        public static Process Start(string dataDir, (string, string)[] environment, params string[] args)
         {
             var info = new ProcessStartInfo("dotnet")
             {
@@ -37,6 +40,7 @@ namespace Game.Tests
             info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
             foreach (string arg in args) info.ArgumentList.Add(arg);
             info.Environment["GAME_DATA_DIR"] = dataDir;
+            foreach ((string name, string value) in environment ?? new (string, string)[0]) info.Environment[name] = value;
             return Process.Start(info);
         }
     }
