@@ -1,5 +1,5 @@
-// The turret bench menu (TurretMenu) as Unity's editor would hold it in a battle scene: its panel under the
-// battle canvas with the tabs, the five pages, their option cards, stat bars, texts, buttons and a fixed set of
+// The turret bench menu (TurretMenu) as Unity's editor would hold it in a battle scene: the menu object under the
+// battle canvas and its panel, with the tabs, the five pages, their option cards, stat bars, texts, buttons and a fixed set of
 // repair and manage rows. Every UI object is named "Turret..." so `button` and `screen` read well.
 using TMPro;
 using UnityEngine;
@@ -19,10 +19,11 @@ namespace GameHost
 
         public static TurretMenu Build(Battle b)
         {
-            GameObject panel = Ui.Panel(b.Canvas, "TurretPanel");
+            GameObject root = Ui.Panel(b.Canvas, "TurretMenu");
+            GameObject panel = Ui.Panel(root.transform, "TurretPanel");
             Transform p = panel.transform;
             Ui.Text(p, "TurretTitle", "TARET TEZGAHI");
-            Ui.Text(p, "TurretHint", "ESC kapatır");
+            Ui.Text(p, "TurretCloseHint", "ESC kapatır");
             TMP_Text money = Ui.Text(p, "TurretMoney");
             TMP_Text waveInfo = Ui.Text(p, "TurretWaveInfo");
             TMP_Text countLabel = Ui.Text(p, "TurretCountLabel");
@@ -36,7 +37,7 @@ namespace GameHost
                 borders[i] = Ui.Image(tabs[i].transform, "Border");
             }
 
-            var menu = new GameObject("TurretMenu").AddComponent<TurretMenu>();
+            var menu = root.AddComponent<TurretMenu>();
             menu.Set("input", b.Input)
                 .Set("gameManager", b.GameManager)
                 .Set("panel", panel)
