@@ -1,6 +1,6 @@
 // The turret bench menu (TurretMenu) as Unity's editor would hold it in a battle scene: the menu object under the
-// battle canvas and its panel, with the tabs, the five pages, their option cards, stat bars, texts, buttons and a fixed set of
-// repair and manage rows. Every UI object is named "Turret..." so `button` and `screen` read well.
+// battle canvas and its panel, with the tabs, the five pages, their option cards, stat bars, texts, buttons and a
+// fixed set of repair and manage rows. Every UI object is named "Turret..." so `button` and `screen` read well.
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
