@@ -5,21 +5,18 @@ namespace GameHost
 {
     internal static class Benches
     {
-        private static Bench[] benches;
-
-        public static BenchMenu[] Build(Battle b)
+        public static Bench[] Build(Battle b)
         {
             WeaponMarketMenu market = MarketUi.Build(b);
             BarracksMenu barracks = BarracksUi.Build(b);
-            benches = new[]
+            TurretMenu turret = TurretUi.Build(b);
+            return new[]
             {
                 Bench("MarketBench", "Silah Tezgahı", new Vector3(-6f, 0f, -4f), market),
                 Bench("BarracksBench", "Kışla", new Vector3(6f, 0f, -4f), barracks),
+                Bench("TurretBench", "Taret Tezgahı", new Vector3(0f, 0f, -8f), turret),
             };
-            return new BenchMenu[] { market, barracks };
         }
-
-        public static Bench[] All(BenchMenu[] menus) => benches;
 
         private static Bench Bench(string name, string title, Vector3 at, BenchMenu menu)
         {

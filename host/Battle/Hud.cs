@@ -68,10 +68,11 @@ namespace GameHost
             b.GameManager.Set("gameOverScreen", gameOver);
 
             TextMeshProUGUI prompt = Ui.Text(c, "Prompt");
-            BenchMenu[] menus = Benches.Build(b);
+            Bench[] benches = Benches.Build(b);
+            BenchMenu[] menus = System.Array.ConvertAll(benches, bench => bench.Menu);
             Parts.Node("BenchInteractor").AddComponent<BenchInteractor>().Set("input", b.Input).Set("player", b.Player.transform)
                 .Set("gameManager", b.GameManager).Set("turretManager", b.Turrets).Set("barricadeManager", b.Barricades)
-                .Set("waveManager", b.Waves).Set("benches", Benches.All(menus)).Set("promptText", prompt);
+                .Set("waveManager", b.Waves).Set("benches", benches).Set("promptText", prompt);
 
             BuildPause(b, menus);
         }
