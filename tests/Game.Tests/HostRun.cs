@@ -7,6 +7,10 @@ namespace Game.Tests
 {
     internal static class HostRun
     {
+        /// <summary>An unknown command: the host answers it with one line, which cuts the output into steps.</summary>
+        private const string Cut = "----";
+        private const string CutLine = "? unknown command: " + Cut + "\n";
+
         public static string NewDataDir()
         {
             string dir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
@@ -24,6 +28,10 @@ namespace Game.Tests
             process.WaitForExit();
             return output;
         }
+
+        /// <summary>Runs the steps (each one or more command lines) in one process; returns what each step printed.</summary>
+        public static string[] Steps(string dataDir, params string[] steps)
+            => Run(string.Join("\n" + Cut + "\n", steps) + "\n", dataDir).Split(CutLine);
 
         public static Process Start(string dataDir, params string[] args)
         {
