@@ -24,9 +24,13 @@ namespace Game.Tests
             Process process = Start(dataDir ?? NewDataDir(), args);
             process.StandardInput.Write(commands.Replace("\r", ""));
             process.StandardInput.Close();
-            string output = process.StandardOutput.ReadToEnd();
-            process.WaitForExit();
-            return output;
+            var output = process.StandardOutput.ReadToEndAsync();
+            if (!process.WaitForExit(60000))
+            {
+                process.Kill(true);
+                throw new TimeoutException("the host did not end within 60 s of the end of its input");
+            }
+            return output.Result;
         }
 
         /// <summary>Runs the steps (each one or more command lines) in one process; returns what each step printed.</summary>

@@ -22,6 +22,10 @@ namespace Game.Tests
             => string.Join(" ", probe.Split('\n').Select(l => Regex.Match(l, @"^(\S+) \(-?\d")).Where(m => m.Success)
                 .Select(m => m.Groups[1].Value.Replace("Menu/Entries/", "").Replace("/Chevron", "").Replace("Menu/", "")));
 
+        /// <summary>The lines where the host refused a command or the game threw.</summary>
+        public static string[] Errors(string output)
+            => output.Split('\n').Where(l => l.StartsWith("? ", StringComparison.Ordinal) || l.StartsWith("Exception", StringComparison.Ordinal)).ToArray();
+
         /// <summary>Whether the main menu is still the scene shown.</summary>
         public static bool InMenu(string screen) => screen.Contains("Menu/Entries/");
     }
@@ -138,7 +142,7 @@ namespace Game.Tests
                 Enumerable.Range(1, 6).Select(i => Menu.Text(rows, "Menu/NewGamePanel/Slot" + i + "/Detail")));
             Assert.Equal("BAŞLA", Menu.Text(rows, "Menu/NewGamePanel/Start/Title")); // the first empty slot is chosen
             Assert.Equal("BAŞLA · YUVA 1 ÜZERİNE YAZILIR", Menu.Text(steps[1], "Menu/NewGamePanel/Start/Title"));
-            Assert.DoesNotContain("?", steps[2]);
+            Assert.Empty(Menu.Errors(steps[2]));
             Assert.False(Menu.InMenu(steps[2]));
         }
 
@@ -160,7 +164,7 @@ namespace Game.Tests
             Assert.Null(Menu.Text(steps[0], "Menu/ContinuePanel/Delete1"));
             Assert.Equal("SİL", Menu.Text(steps[0], "Menu/ContinuePanel/Delete2/Title"));
             Assert.True(Menu.InMenu(steps[1])); // an empty row loads nothing
-            Assert.DoesNotContain("?", steps[2]);
+            Assert.Empty(Menu.Errors(steps[2]));
             Assert.False(Menu.InMenu(steps[2]));
         }
 
@@ -169,24 +173,26 @@ namespace Game.Tests
         {
             string dir = Rules.FreshDataDir();
             SaveSystem.Save(0, new SaveData { scene = "Arena", wave = 3 });
-            File.SetLastWriteTime(Directory.GetFiles(dir).Single(), DateTime.Now.AddHours(-1));
             SaveSystem.Save(1, new SaveData { scene = "Arena", wave = 5 });
             string[] steps = HostRun.Steps(dir,
                 "button Continue\nbutton Delete1\nscreen",
                 "press escape\nscreen",
-                "button Delete1\nbutton Delete1\nscreen",
                 "press delete\nscreen",
                 "press enter\nscreen",
-                "press delete\npress delete\nscreen\n" + Menu.Probe);
+                "press delete\npress delete\nscreen",
+                "button Delete2\nbutton Delete2\nscreen\n" + Menu.Probe);
 
             Assert.Equal("EMİN MİSİN?", Menu.Text(steps[0], "Menu/ContinuePanel/Delete1/Title"));
             Assert.Equal("YUVA 1 SİLİNSİN Mİ?", Menu.Text(steps[0], "Menu/ContinuePanel/Save1/Title"));
             Assert.Equal("SİL", Menu.Text(steps[1], "Menu/ContinuePanel/Delete1/Title"));
-            Assert.Equal("YUVA 1 · BOŞ", Menu.Text(steps[2], "Menu/ContinuePanel/Save1/Title"));
-            Assert.Equal("1/6 yuva", Menu.Text(steps[2], "Menu/Entries/Continue/Info"));
-            // The Delete key works on the row under the cursor, now the remaining save.
-            Assert.Equal("EMİN MİSİN?", Menu.Text(steps[3], "Menu/ContinuePanel/Delete2/Title"));
-            Assert.Equal("SİL", Menu.Text(steps[4], "Menu/ContinuePanel/Delete2/Title"));
+            // Esc only cancelled: the cursor is still on the row, so the Delete key arms it again.
+            Assert.Equal("EMİN MİSİN?", Menu.Text(steps[2], "Menu/ContinuePanel/Delete1/Title"));
+            // Submit also cancels, and loads nothing.
+            Assert.Equal("SİL", Menu.Text(steps[3], "Menu/ContinuePanel/Delete1/Title"));
+            Assert.Empty(Menu.Errors(steps[3]));
+            Assert.True(Menu.InMenu(steps[3]));
+            Assert.Equal("YUVA 1 · BOŞ", Menu.Text(steps[4], "Menu/ContinuePanel/Save1/Title"));
+            Assert.Equal("1/6 yuva", Menu.Text(steps[4], "Menu/Entries/Continue/Info"));
             Assert.Equal("Kayıt yok", Menu.Text(steps[5], "Menu/Entries/Continue/Info"));
             Assert.EndsWith("NewGame NewGamePanel", Menu.Shown(steps[5]));
             Assert.Empty(Directory.GetFiles(dir, "save*"));
