@@ -48,7 +48,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "YENİ OYUN", "DEVAM ET", "ÇOK OYUNCULU", "AYARLAR", "BAŞARIMLAR", "ÇIKIŞ" },
                 new[] { "NewGame", "Continue", "Multiplayer", "Settings", "Achievements", "Quit" }.Select(e => Menu.Text(steps[0], "Menu/Entries/" + e + "/Label")));
             Assert.Equal("Kayıt yok", Menu.Text(steps[0], "Menu/Entries/Continue/Info"));
-            Assert.EndsWith("NewGame NewGamePanel", Menu.Shown(steps[0]));
+            Assert.Equal("NewGame NewGamePanel", Menu.Shown(steps[0]));
             Assert.Equal("NewGame NewGamePanel", Menu.Shown(steps[1])); // Continue does nothing without a save
             Assert.Equal("Multiplayer MultiplayerPanel", Menu.Shown(steps[2])); // Down skips the disabled Continue
             Assert.Equal("NewGame NewGamePanel", Menu.Shown(steps[3]));
@@ -81,11 +81,12 @@ namespace Game.Tests
         public void M7_AdminToggleKeyOpensAllMapsAndPersists()
         {
             string dir = HostRun.NewDataDir();
-            string first = HostRun.Run("press f12\nbutton NewGame\nscreen\n", dir);
+            string[] first = HostRun.Steps(dir, "press f12\nbutton NewGame\nscreen", "button Map2\nbutton Start\nwait 0.5\nobjects Front");
             string[] second = HostRun.Steps(dir, "button NewGame\nscreen", "press f12\nscreen");
 
-            Assert.DoesNotContain("KİLİTLİ", first);
-            Assert.Equal("METRO", Menu.Text(first, "Menu/NewGamePanel/Map2/Title"));
+            Assert.DoesNotContain("KİLİTLİ", first[0]);
+            Assert.Equal("METRO", Menu.Text(first[0], "Menu/NewGamePanel/Map2/Title"));
+            Assert.Contains("Front BATI RAYLARI ", first[1]);
             Assert.DoesNotContain("KİLİTLİ", second[0]);
             Assert.Equal("METRO · KİLİTLİ", Menu.Text(second[1], "Menu/NewGamePanel/Map2/Title"));
         }
@@ -128,7 +129,7 @@ namespace Game.Tests
             string[] steps = HostRun.Steps(dir,
                 "button NewGame\nscreen",
                 "button Slot1\nscreen",
-                "button Slot2\nbutton Map2\nbutton Start\nwait 0.5\nscreen");
+                "button Slot2\nbutton Map2\nbutton Start\nwait 0.5\nscreen\nobjects Front");
 
             string rows = steps[0];
             Assert.Equal("ŞEHİR", Menu.Text(rows, "Menu/NewGamePanel/Map1/Title"));
@@ -144,6 +145,8 @@ namespace Game.Tests
             Assert.Equal("BAŞLA · YUVA 1 ÜZERİNE YAZILIR", Menu.Text(steps[1], "Menu/NewGamePanel/Start/Title"));
             Assert.Empty(Menu.Errors(steps[2]));
             Assert.False(Menu.InMenu(steps[2]));
+            // The locked map's click was ignored: the first map (Arena, its south gate) loaded.
+            Assert.Contains("Front GÜNEY KAPISI ", steps[2]);
         }
 
         [Fact]
@@ -155,7 +158,7 @@ namespace Game.Tests
             string[] steps = HostRun.Steps(dir,
                 "button Continue\nscreen",
                 "button Save1\nscreen",
-                "button Save2\nwait 0.5\nscreen");
+                "button Save2\nwait 0.5\nscreen\nobjects Front");
 
             Assert.Equal("1/6 yuva", Menu.Text(steps[0], "Menu/Entries/Continue/Info"));
             Assert.Equal("YUVA 1 · BOŞ", Menu.Text(steps[0], "Menu/ContinuePanel/Save1/Title"));
@@ -166,6 +169,8 @@ namespace Game.Tests
             Assert.True(Menu.InMenu(steps[1])); // an empty row loads nothing
             Assert.Empty(Menu.Errors(steps[2]));
             Assert.False(Menu.InMenu(steps[2]));
+            Assert.Contains("Front BATI RAYLARI ", steps[2]); // the save's map, Metro
+            Assert.Equal("CASH: $350", Menu.Text(steps[2], "HUD/Hud/Money"));
         }
 
         [Fact]
@@ -194,7 +199,7 @@ namespace Game.Tests
             Assert.Equal("YUVA 1 · BOŞ", Menu.Text(steps[4], "Menu/ContinuePanel/Save1/Title"));
             Assert.Equal("1/6 yuva", Menu.Text(steps[4], "Menu/Entries/Continue/Info"));
             Assert.Equal("Kayıt yok", Menu.Text(steps[5], "Menu/Entries/Continue/Info"));
-            Assert.EndsWith("NewGame NewGamePanel", Menu.Shown(steps[5]));
+            Assert.Equal("NewGame NewGamePanel", Menu.Shown(steps[5]));
             Assert.Empty(Directory.GetFiles(dir, "save*"));
         }
 
