@@ -7,6 +7,10 @@ namespace Game.Tests
 {
     internal static class HostRun
     {
+        /// <summary>An unknown command: the host answers it with one line, which cuts the output into steps.</summary>
+        private const string Cut = "----";
+        private const string CutLine = "? unknown command: " + Cut + "\n";
+
         public static string NewDataDir()
         {
             string dir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
@@ -20,10 +24,18 @@ namespace Game.Tests
             Process process = Start(dataDir ?? NewDataDir(), args);
             process.StandardInput.Write(commands.Replace("\r", ""));
             process.StandardInput.Close();
-            string output = process.StandardOutput.ReadToEnd();
-            process.WaitForExit();
-            return output;
+            var output = process.StandardOutput.ReadToEndAsync();
+            if (!process.WaitForExit(60000))
+            {
+                process.Kill(true);
+                throw new TimeoutException("the host did not end within 60 s of the end of its input");
+            }
+            return output.Result;
         }
+
+        /// <summary>Runs the steps (each one or more command lines) in one process; returns what each step printed.</summary>
+        public static string[] Steps(string dataDir, params string[] steps)
+            => Run(string.Join("\n" + Cut + "\n", steps) + "\n", dataDir).Split(CutLine);
 
         public static Process Start(string dataDir, params string[] args)
         {
