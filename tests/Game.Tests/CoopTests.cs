@@ -189,9 +189,10 @@ namespace Game.Tests
             client.Await(Client + "dalga=2 .*taret=2 asker=2", clientWave2);
             Assert.True(Peer.Number(hostBuilt, "kasa") > 8000, hostBuilt.Result("$_"));
 
-            // The client leaves; the host plays on alone.
+            // The client leaves by the pause menu; the host plays on alone.
             int left = host.Mark;
-            client.Quit();
+            client.Send("press escape", "button ANA MENÜ");
+            client.Poll("wait 0.1\nscreen", "^Menu/Entries/Multiplayer/Info: EN ÇOK 4 KİŞİ$");
             host.Await(Host + "oyuncu=1 .*vekil=0 .*adlar=0:A$", left);
         }
 
