@@ -114,7 +114,7 @@ namespace GameHost
         private static string Path(GameObject go)
             => go.transform.parent == null ? go.name : Path(go.transform.parent.gameObject) + "/" + go.name;
 
-        /// <summary>What a player would read: each active text and button, as "path: text".</summary>
+        /// <summary>What a player would read: each active text, button and fill bar, as "path: text".</summary>
         public static string Screen()
         {
             var text = new StringBuilder();
@@ -123,6 +123,10 @@ namespace GameHost
                 TMP_Text label = go.GetComponent<TMP_Text>();
                 if (label != null && label.enabled && !string.IsNullOrEmpty(label.text))
                     text.Append(Path(go)).Append(": ").Append(label.text.Replace("\n", " | ")).Append('\n');
+                // A fill bar (Ui.Bar) reads as how full it is: its x scale times its anchors' width.
+                if (go.name == "Fill" && go.transform is RectTransform fill && go.transform.parent.GetComponent<Image>() != null)
+                    text.Append(Path(go)).Append(": [bar ")
+                        .Append(Mathf.RoundToInt(fill.localScale.x * (fill.anchorMax.x - fill.anchorMin.x) * 100f)).Append("%]\n");
                 Button button = go.GetComponent<Button>();
                 if (button != null && button.enabled)
                     text.Append(Path(go)).Append(button.interactable ? ": [button]" : ": [button, not interactable]").Append('\n');
@@ -134,7 +138,8 @@ namespace GameHost
         {
             foreach (GameObject go in Walk())
                 if (go.name.Contains(part))
-                    output.WriteLine(Path(go) + " " + go.transform.position);
+                    output.WriteLine(Path(go) + " " + go.transform.position
+                        + (go.transform is RectTransform rect && rect.anchoredPosition != Vector2.zero ? " anchored " + rect.anchoredPosition : ""));
         }
     }
 }

@@ -39,7 +39,7 @@ namespace GameHost
             GameObject boss = Ui.Panel(c, "BossHud");
             GameObject bar = Ui.Panel(boss.transform, "BossBar");
             boss.AddComponent<BossHealthBar>().Set("waves", b.Waves).Set("bar", bar).Set("nameText", Ui.Text(bar.transform, "BossName"))
-                .Set("fill", Ui.Bar(bar.transform, "BossHealth")).Set("warningText", Ui.Text(boss.transform, "BossWarning"));
+                .Set("fill", Ui.Bar(bar.transform, "BossHealth")).Set("warningText", Ui.Text(boss.transform, "BossWarning", "BOSS GELİYOR!"));
 
             GameObject grenades = Ui.Panel(c, "Grenades");
             grenades.AddComponent<GrenadeHUD>().Set("thrower", b.Grenades).Set("countText", Ui.Text(grenades.transform, "GrenadeCount"))
@@ -52,6 +52,9 @@ namespace GameHost
                 .Set("buyText", Ui.Text(turretList.transform, "BuyHint"));
 
             GameObject minimap = Ui.Panel(c, "Minimap");
+            var mapRect = (RectTransform)minimap.transform;
+            mapRect.anchorMin = mapRect.anchorMax = mapRect.pivot = Vector2.one;
+            mapRect.sizeDelta = new Vector2(200f, 200f);
             Camera mapCamera = Parts.Add<Camera>("MinimapCamera", null, new Vector3(0f, 50f, 0f));
             mapCamera.orthographic = true;
             mapCamera.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
