@@ -162,6 +162,7 @@ namespace GameHost
         private static void BuildGenerator(Battle b)
         {
             GameObject go = Parts.Node("Generator");
+            go.layer = Parts.Structure;
             go.AddComponent<Health>().Set("maxHealth", 1000f);
             BoxCollider body = Parts.Box(go, new Vector3(0f, 1f, 0f), new Vector3(2f, 2f, 2f));
             go.AddComponent<Targetable>().Set("shape", body);

@@ -10,6 +10,8 @@ namespace GameHost
         public const int Default = 0;
         public const int Zombie = 7;
         public const int Player = 8;
+        // The player's own structures (generator, turrets, barricades, drones): shots and blade pass them by.
+        public const int Structure = 9;
         public const int Soldier = 10;
         public const int Corpse = 11;
         public static readonly LayerMask HitMask = (1 << Default) | (1 << Zombie);
@@ -19,6 +21,7 @@ namespace GameHost
         {
             LayerMask.SetLayerName(Zombie, "Zombie");
             LayerMask.SetLayerName(Player, "Player");
+            LayerMask.SetLayerName(Structure, "Structure");
             LayerMask.SetLayerName(Soldier, "Soldier");
             LayerMask.SetLayerName(Corpse, "Corpse");
         }

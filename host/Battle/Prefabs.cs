@@ -145,6 +145,7 @@ namespace GameHost
         private static Turret MakeTurret()
         {
             GameObject go = Parts.Node("Turret");
+            go.layer = Parts.Structure;
             go.AddComponent<Health>();
             go.AddComponent<Targetable>();
             BoxCollider body = Parts.Box(go, new Vector3(0f, 0.6f, 0f), new Vector3(1f, 1.2f, 1f));
@@ -174,6 +175,7 @@ namespace GameHost
         private static Barricade MakeBarricade(string name, BarricadeType type, Vector3 size)
         {
             GameObject go = Parts.Node(name);
+            go.layer = Parts.Structure;
             go.AddComponent<Health>();
             go.AddComponent<Targetable>();
             BoxCollider body = Parts.Box(go, new Vector3(0f, size.y / 2f, 0f), size);
@@ -225,6 +227,7 @@ namespace GameHost
         private static Drone MakeDrone(string name, DroneConfig config)
         {
             GameObject go = Parts.Node(name);
+            go.layer = Parts.Structure;
             go.AddComponent<Health>();
             go.AddComponent<Targetable>().Set("heightAboveGround", config.HoverHeight);
             Parts.Box(go, Vector3.zero, new Vector3(0.6f, 0.3f, 0.6f));
