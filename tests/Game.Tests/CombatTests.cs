@@ -143,9 +143,10 @@ namespace Game.Tests
         [InlineData(TurretWeapon.Flame, null)]
         [InlineData(TurretWeapon.Rocket, "Rocket(Clone)")]
         [InlineData(TurretWeapon.Tesla, "LightningArc")]
-        public void B9_TurretKillsTheWaveWithItsWeapon(TurretWeapon weapon, string shot)
+        [InlineData(TurretWeapon.MachineGun, "LaserSight", true)]
+        public void B9_TurretKillsTheWaveWithItsWeapon(TurretWeapon weapon, string shot, bool laser = false)
         {
-            string dir = Saved(more: s => s.turrets.Add(new TurretSave { z = -10f, weapon = (int)weapon, health = 150f, placed = true }));
+            string dir = Saved(more: s => s.turrets.Add(new TurretSave { z = -10f, weapon = (int)weapon, health = 150f, placed = true, laser = laser }));
             string output = HostRun.Run(AdminContinue + "press g\n" + Sample(16, 0.5f, "objects " + (shot ?? "_") + "\n"), dir);
 
             Assert.Equal("DALGA 1 | Kalan zombi: 5", Texts(output, "HUD/Hud/Wave")[0]);
