@@ -111,6 +111,7 @@ namespace Game.Tests
                 + Sample(8, 0.0333f, "objects Zombie(Clone)\nobjects Explosion\nobjects Main\n"));
             Vector3 grenade = At(output, "Grenade(Clone)").Single();
             Assert.Equal(-7f, grenade.z, 0);
+            Assert.DoesNotContain("Explosion(Clone)", output.Split("HUD/Hud/HealthBar/Fill")[0]);
             List<string> stock = Texts(output, "HUD/Grenades/GrenadeCount");
             Assert.Equal("x1", stock[0]);
             List<string> waves = Texts(output, "HUD/Hud/Wave");
