@@ -259,6 +259,7 @@ namespace GameHost
             b.GameManager.gameObject.AddComponent<SoldierCommander>().Set("input", b.Input).Set("mainCamera", b.Camera)
                 .Set("soldierManager", b.Soldiers).Set("gameManager", b.GameManager).Set("player", b.Movement)
                 .Set("soldierMask", (LayerMask)(1 << Parts.Soldier)).Set("groundMask", (LayerMask)(1 << Parts.Default));
+            b.GameManager.gameObject.AddComponent<FloatingTextSpawner>().Set("wallet", b.Wallet).Set("textPrefab", Prefabs.RewardText);
             b.GameManager.gameObject.AddComponent<PowerUpManager>().Set("wallet", b.Wallet).Set("playerHealth", b.PlayerHealth)
                 .Set("playerWeapon", b.Weapon);
             b.GameManager.gameObject.AddComponent<GameSaver>().Set("gameManager", b.GameManager).Set("waveManager", b.Waves)

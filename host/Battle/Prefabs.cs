@@ -21,6 +21,7 @@ namespace GameHost
         public static Mine Mine, Claymore, C4, Dynamite;
         public static Soldier[] Soldiers;
         public static Drone Drone, AdvancedDrone;
+        public static FloatingText RewardText;
         public static Material Laser, PreviewValid, PreviewInvalid;
 
         private static bool built;
@@ -45,6 +46,9 @@ namespace GameHost
                 LauncherShell = Parts.Add<LauncherGrenade>("LauncherShell");
                 Acid = Parts.Add<AcidGlob>("AcidGlob");
                 Rocket = Parts.Add<TurretRocket>("Rocket");
+                TMPro.TextMeshPro text = Parts.Add<TMPro.TextMeshPro>("RewardText");
+                text.color = new Color(1f, 0.85f, 0.2f);
+                RewardText = text.gameObject.AddComponent<FloatingText>();
 
                 Zombie = MakeZombie("Zombie", 100f, 3.5f, 10f, new Color(0.4f, 0.6f, 0.35f), 3);
                 Tank = MakeZombie("Zombie_Tank", 600f, 2.2f, 30f, new Color(0.35f, 0.4f, 0.3f), 1, 1.4f, armor: 4f);

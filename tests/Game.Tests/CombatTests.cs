@@ -213,6 +213,11 @@ namespace Game.Tests
             Assert.Equal("BOSS GELİYOR!", Texts(boss, "HUD/BossHud/BossWarning").Single());
             Assert.Equal("BOSS", Texts(boss, "HUD/BossHud/BossBar/BossName").Single());
             Assert.Equal("[bar 100%]", Texts(boss, "HUD/BossHud/BossBar/BossHealth/Fill").Single());
+
+            // Floating text: each kill's reward rises over the zombie for a moment.
+            string kills = HostRun.Run(AdminContinue + "mouse 960 150\npress g\nwait 5\nkey leftButton down\n"
+                + string.Concat(Enumerable.Repeat("wait 0.3\nscreen\n", 20)), Saved(weapon: "Flamethrower"));
+            Assert.Contains("RewardText(Clone): +$10", kills);
         }
 
         [Fact]
