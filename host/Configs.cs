@@ -86,7 +86,7 @@ namespace GameHost
                 .Set("sniper", Kind("Keskin Nişancı", "Uzaktan ağır vurur.", "UZUN MENZİL", 80f, 60f, 0.5f, 20f).Set("passThroughOnKill", true))
                 .Set("medic", Kind("Sağlıkçı", "Yaralıları iyileştirir.", "DESTEK", 100f, 0f, 0f, 8f))
                 .Set("engineer", Kind("Mühendis", "Taret, barikat ve jeneratörü onarır.", "ONARIM", 110f, 6f, 1.5f, 8f))
-                .Set("rocketeer", Kind("Roketatarcı", "Kalabalığa roket atar.", "PATLAYICI", 120f, 0f, 0.4f, 14f));
+                .Set("rocketeer", Kind("Roketatarcı", "Kalabalığa roket atar.", "PATLAYICI", 120f, 120f, 0.4f, 14f));
 
         private static SoldierConfig.TypeSettings Kind(string name, string description, string role, float health,
             float damage, float rate, float range)
