@@ -267,6 +267,7 @@ namespace Unity.Netcode.Transports.UTP
                         connection.Closing = true;
                         try { connection.Socket.Shutdown(SocketShutdown.Both); }
                         catch (SocketException) { }
+                        catch (ObjectDisposedException) { }
                     }
                     catch (ObjectDisposedException) { }
                 }

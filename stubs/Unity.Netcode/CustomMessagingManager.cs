@@ -37,10 +37,10 @@ namespace Unity.Netcode
         }
 
         /// <summary>Hands a received message to its handler; a name with no handler is dropped.</summary>
-        internal void Receive(ulong sender, string name, byte[] buffer, int offset)
+        internal void Receive(ulong sender, string name, byte[] buffer, int offset, int length)
         {
             if (!handlers.TryGetValue(name, out HandleNamedMessageDelegate handler)) return;
-            var reader = new FastBufferReader(buffer, offset, buffer.Length - offset);
+            var reader = new FastBufferReader(buffer, offset, length);
             try
             {
                 handler(sender, reader);

@@ -1,6 +1,8 @@
 // Stand-in for Unity.Netcode.NetworkManager: starts a host or a client on its transport, approves
 // connections with their ConnectionData payload, gives out client ids (the host is 0), carries named
-// messages, and raises its callbacks and handlers on the main thread, at the start of each frame.
+// messages, and raises its callbacks and handlers on the main thread, at the start of each frame. As
+// Netcode's send queue does, the named messages sent during a frame go out together, one batch to each
+// peer, so a peer handles them all in the same frame.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,7 +18,7 @@ namespace Unity.Netcode
         private const byte ConnectionRequest = 1;   // client → server: the ConnectionData payload
         private const byte ConnectionApproved = 2;  // server → client: the client's id
         private const byte ConnectionRefused = 3;   // server → client: the refusal's reason
-        private const byte NamedMessage = 4;        // either way: a name and a payload
+        private const byte NamedMessages = 4;       // either way: a batch of (name, payload length, payload)
 
         public struct ConnectionApprovalRequest
         {
@@ -33,6 +35,8 @@ namespace Unity.Netcode
 
         private readonly List<ulong> connectedClients = new List<ulong>();
         private readonly HashSet<ulong> pendingClients = new HashSet<ulong>();
+        /// <summary>Each peer's batch of the named messages sent since the last flush.</summary>
+        private readonly Dictionary<ulong, BinaryWriter> outgoing = new Dictionary<ulong, BinaryWriter>();
         private NetworkTransport transport;
 
         public NetworkConfig NetworkConfig { get; set; }
@@ -93,12 +97,14 @@ namespace Unity.Netcode
         public void Shutdown()
         {
             if (!IsListening) return;
+            Flush();
             IsListening = false;
             IsConnectedClient = false;
             IsServer = false;
             IsClient = false;
             connectedClients.Clear();
             pendingClients.Clear();
+            outgoing.Clear();
             Engine.FrameStarted -= Pump;
             Engine.RealTime = false;
             transport.Shutdown();
@@ -140,9 +146,10 @@ namespace Unity.Netcode
 
         // ------------------------------------------------------------------ main thread
 
-        /// <summary>Handles what the transport has received since the last frame.</summary>
+        /// <summary>Sends the last frame's messages, then handles what the transport has received since.</summary>
         private void Pump()
         {
+            Flush();
             while (IsListening)
             {
                 NetworkEvent type = transport.PollEvent(out ulong id, out byte[] payload);
@@ -169,7 +176,7 @@ namespace Unity.Netcode
                 case NetworkEvent.Data when payload[0] == ConnectionRequest:
                     if (pendingClients.Remove(id)) Approve(id, payload);
                     break;
-                case NetworkEvent.Data when payload[0] == NamedMessage:
+                case NetworkEvent.Data when payload[0] == NamedMessages:
                     if (connectedClients.Contains(id)) ReceiveNamed(id, payload);
                     break;
                 case NetworkEvent.Disconnect:
@@ -214,7 +221,7 @@ namespace Unity.Netcode
                 case NetworkEvent.Data when payload[0] == ConnectionRefused:
                     DisconnectReason = new BinaryReader(new MemoryStream(payload, 1, payload.Length - 1)).ReadString();
                     break;
-                case NetworkEvent.Data when payload[0] == NamedMessage:
+                case NetworkEvent.Data when payload[0] == NamedMessages:
                     if (IsConnectedClient) ReceiveNamed(ServerClientId, payload);
                     break;
                 case NetworkEvent.Disconnect:
@@ -226,18 +233,47 @@ namespace Unity.Netcode
             }
         }
 
+        /// <summary>Hands on each message of a batch, in the order sent; a handler may end the session midway.</summary>
         private void ReceiveNamed(ulong sender, byte[] payload)
         {
-            var stream = new MemoryStream(payload, 1, payload.Length - 1);
-            string name = new BinaryReader(stream).ReadString();
-            CustomMessagingManager.Receive(sender, name, payload, 1 + (int)stream.Position);
+            var reader = new BinaryReader(new MemoryStream(payload));
+            reader.BaseStream.Position = 1;
+            while (IsListening && reader.BaseStream.Position < payload.Length)
+            {
+                string name = reader.ReadString();
+                int length = reader.ReadInt32();
+                int offset = (int)reader.BaseStream.Position;
+                reader.BaseStream.Position += length;
+                try
+                {
+                    CustomMessagingManager.Receive(sender, name, payload, offset, length);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
         }
 
         internal void SendNamed(ulong clientId, string name, byte[] data)
         {
             bool reachable = IsServer ? clientId != LocalClientId && connectedClients.Contains(clientId) : IsConnectedClient;
             if (!IsListening || !reachable) return;
-            transport.Send(clientId, Frame(NamedMessage, w => { w.Write(name); w.Write(data); }));
+            if (!outgoing.TryGetValue(clientId, out BinaryWriter batch))
+            {
+                outgoing[clientId] = batch = new BinaryWriter(new MemoryStream());
+                batch.Write(NamedMessages);
+            }
+            batch.Write(name);
+            batch.Write(data.Length);
+            batch.Write(data);
+        }
+
+        private void Flush()
+        {
+            foreach (KeyValuePair<ulong, BinaryWriter> batch in outgoing)
+                transport.Send(batch.Key, ((MemoryStream)batch.Value.BaseStream).ToArray());
+            outgoing.Clear();
         }
 
         private static byte[] Frame(byte kind, Action<BinaryWriter> write)

@@ -192,7 +192,7 @@ namespace Game.Tests
             // The client leaves by the pause menu; the host plays on alone.
             int left = host.Mark;
             client.Send("press escape", "button ANA MENÜ");
-            client.Poll("wait 0.1\nscreen", "^Menu/Entries/Multiplayer/Info: EN ÇOK 4 KİŞİ$");
+            client.Poll("wait 0.1\nscreen", "^Menu/Entries/Multiplayer/Label: ÇOK OYUNCULU$");
             host.Await(Host + "oyuncu=1 .*vekil=0 .*adlar=0:A$", left);
         }
 
