@@ -162,6 +162,7 @@ namespace GameHost
         private static void BuildGenerator(Battle b)
         {
             GameObject go = Parts.Node("Generator");
+            go.layer = Parts.Structure;
             go.AddComponent<Health>().Set("maxHealth", 1000f);
             BoxCollider body = Parts.Box(go, new Vector3(0f, 1f, 0f), new Vector3(2f, 2f, 2f));
             go.AddComponent<Targetable>().Set("shape", body);
@@ -241,8 +242,8 @@ namespace GameHost
             b.Mines.Set("config", Configs.Shop).Set("wallet", b.Wallet).Set("gameManager", b.GameManager).Set("input", b.Input)
                 .Set("playerMovement", b.Movement).Set("minePrefab", Prefabs.Mine).Set("carryAnchor", anchor)
                 .Set("previewRenderer", preview).Set("previewValid", Prefabs.PreviewValid).Set("previewInvalid", Prefabs.PreviewInvalid);
-            b.Drones.Set("dronePrefab", Prefabs.Drone).Set("player", b.Player.transform).Set("gameManager", b.GameManager);
-            b.AdvancedDrones.Set("dronePrefab", Prefabs.AdvancedDrone).Set("player", b.Player.transform).Set("gameManager", b.GameManager);
+            b.Drones.Set("dronePrefab", Prefabs.Drone).Set("maxDrones", 2).Set("player", b.Player.transform).Set("gameManager", b.GameManager);
+            b.AdvancedDrones.Set("dronePrefab", Prefabs.AdvancedDrone).Set("maxDrones", 2).Set("player", b.Player.transform).Set("gameManager", b.GameManager);
 
             var covers = new List<CoverPoint>();
             foreach (Vector3 at in new[] { new Vector3(-4f, 0f, 4f), new Vector3(4f, 0f, 4f) })
@@ -258,6 +259,7 @@ namespace GameHost
             b.GameManager.gameObject.AddComponent<SoldierCommander>().Set("input", b.Input).Set("mainCamera", b.Camera)
                 .Set("soldierManager", b.Soldiers).Set("gameManager", b.GameManager).Set("player", b.Movement)
                 .Set("soldierMask", (LayerMask)(1 << Parts.Soldier)).Set("groundMask", (LayerMask)(1 << Parts.Default));
+            b.GameManager.gameObject.AddComponent<FloatingTextSpawner>().Set("wallet", b.Wallet).Set("textPrefab", Prefabs.RewardText);
             b.GameManager.gameObject.AddComponent<PowerUpManager>().Set("wallet", b.Wallet).Set("playerHealth", b.PlayerHealth)
                 .Set("playerWeapon", b.Weapon);
             b.GameManager.gameObject.AddComponent<GameSaver>().Set("gameManager", b.GameManager).Set("waveManager", b.Waves)

@@ -41,7 +41,7 @@ namespace GameHost
             GameObject boss = Ui.Panel(c, "BossHud");
             GameObject bar = Ui.Panel(boss.transform, "BossBar");
             boss.AddComponent<BossHealthBar>().Set("waves", b.Waves).Set("bar", bar).Set("nameText", Ui.Text(bar.transform, "BossName"))
-                .Set("fill", Ui.Bar(bar.transform, "BossHealth")).Set("warningText", Ui.Text(boss.transform, "BossWarning"));
+                .Set("fill", Ui.Bar(bar.transform, "BossHealth")).Set("warningText", Ui.Text(boss.transform, "BossWarning", "BOSS GELİYOR!"));
 
             GameObject grenades = Ui.Panel(c, "Grenades");
             grenades.AddComponent<GrenadeHUD>().Set("thrower", b.Grenades).Set("countText", Ui.Text(grenades.transform, "GrenadeCount"))
@@ -54,6 +54,9 @@ namespace GameHost
                 .Set("buyText", Ui.Text(turretList.transform, "BuyHint"));
 
             GameObject minimap = Ui.Panel(c, "Minimap");
+            var mapRect = (RectTransform)minimap.transform;
+            mapRect.anchorMin = mapRect.anchorMax = mapRect.pivot = Vector2.one;
+            mapRect.sizeDelta = new Vector2(200f, 200f);
             Camera mapCamera = Parts.Add<Camera>("MinimapCamera", null, new Vector3(0f, 50f, 0f));
             mapCamera.orthographic = true;
             mapCamera.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
@@ -70,10 +73,11 @@ namespace GameHost
             b.GameManager.Set("gameOverScreen", gameOver);
 
             TextMeshProUGUI prompt = Ui.Text(c, "Prompt");
-            BenchMenu[] menus = Benches.Build(b);
+            Bench[] benches = Benches.Build(b);
+            BenchMenu[] menus = System.Array.ConvertAll(benches, bench => bench.Menu);
             Parts.Node("BenchInteractor").AddComponent<BenchInteractor>().Set("input", b.Input).Set("player", b.Player.transform)
                 .Set("gameManager", b.GameManager).Set("turretManager", b.Turrets).Set("barricadeManager", b.Barricades)
-                .Set("waveManager", b.Waves).Set("benches", Benches.All(menus)).Set("promptText", prompt);
+                .Set("waveManager", b.Waves).Set("benches", benches).Set("promptText", prompt);
 
             BuildPause(b, menus);
         }
