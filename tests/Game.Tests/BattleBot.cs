@@ -123,14 +123,14 @@ namespace Game.Tests
         public (float x, float z) Player() => Objects("Player").Where(o => o.path == "Player").Select(o => (o.x, o.z)).First();
 
         /// <summary>
-        /// The pointer position that turns the player toward a ground offset from it: the battle camera looks
-        /// north, 60° down from 20 units away, with a 60° view on the 1920 x 1080 screen.
+        /// The pointer position over a ground offset from the player (toward it, 4 units out, unless exact): the
+        /// battle camera looks north, 60° down from 20 units away, with a 60° view on the 1920 x 1080 screen.
         /// </summary>
-        public static string MouseToward(float dx, float dz)
+        public static string MouseToward(float dx, float dz, bool exact = false)
         {
             float length = MathF.Max(MathF.Sqrt(dx * dx + dz * dz), 0.01f);
-            dx *= 4f / length;
-            dz *= 4f / length;
+            dx *= exact ? 1f : 4f / length;
+            dz *= exact ? 1f : 4f / length;
             float tan = MathF.Tan(MathF.PI / 6f), depth = 20f + 0.5f * dz;
             return string.Format(CultureInfo.InvariantCulture, "mouse {0:0.#} {1:0.#}",
                 960f + 960f * dx / (depth * tan * 16f / 9f), 540f + 540f * 0.8660254f * dz / (depth * tan));
