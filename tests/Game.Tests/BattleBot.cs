@@ -20,9 +20,6 @@ namespace Game.Tests
 
         public string DataDir { get; }
 
-        /// <summary>Each power-up walked over, with the banner that followed: "Medkit: İlk yardım +40 can".</summary>
-        public List<string> Collected { get; } = new List<string>();
-
         public BattleBot(string dataDir = null)
         {
             DataDir = dataDir ?? HostRun.NewDataDir();
@@ -168,22 +165,33 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Stands at a spot while the turrets fight the wave, walking over each power-up that drops and back;
-        /// true when the wave is cleared within the time (seconds of game time).
+        /// Stands at a spot while the turrets fight the wave, shooting the nearest zombie within 10 units,
+        /// walking over each power-up that drops and back, and telling banner each new banner text; true when
+        /// the wave is cleared within the time (seconds of game time).
         /// </summary>
-        public bool HoldWave(float seconds, float x, float z)
+        public bool HoldWave(float seconds, float x, float z, Action<string> banner)
         {
-            for (float t = 0f; t < seconds; t += 0.5f)
+            string shown = null;
+            for (float t = 0f; t < seconds; t += 1f)
             {
-                var pickup = Objects("PowerUp_").FirstOrDefault();
+                string screen = Do("screen");
+                string hint = screen.Split('\n').Where(l => l.StartsWith("TutorialHints/Text: ")).Select(l => l.Substring(20)).FirstOrDefault();
+                if (hint != null && hint != shown) banner(hint);
+                shown = hint;
+                if (screen.Contains("temizlendi")) return true;
+                var seen = Objects("Zombie", "Player", "PowerUp_");
+                var pickup = seen.FirstOrDefault(o => o.path.StartsWith("PowerUp_"));
                 if (pickup.path != null)
                 {
+                    Do("key leftButton up");
                     t += WalkTo(pickup.x, pickup.z);
-                    Collected.Add(pickup.path.Replace("PowerUp_", "").Replace("(Clone)", "") + ": " + Text("TutorialHints/Text"));
                     t += WalkTo(x, z);
+                    continue;
                 }
-                if (Text("HUD/Hud/Wave").Contains("temizlendi")) return true;
-                Do("wait 0.5");
+                var player = seen.First(o => o.path == "Player");
+                var target = Living(seen).Select(o => (o.name, o.x, o.z, d: (o.x - player.x) * (o.x - player.x) + (o.z - player.z) * (o.z - player.z)))
+                    .Where(o => o.d < 100f).OrderBy(o => o.d).FirstOrDefault();
+                Do(target.name == null ? "key leftButton up\nwait 1" : MouseToward(target.x - player.x, target.z - player.z) + "\nkey leftButton down\nwait 1");
             }
             return false;
         }
