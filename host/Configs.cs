@@ -12,7 +12,8 @@ namespace GameHost
         public static readonly TurretConfig Turret = Make<TurretConfig>("TurretConfig");
         public static readonly DroneConfig Drone = Make<DroneConfig>("DroneConfig");
         public static readonly DroneConfig AdvancedDrone = Make<DroneConfig>("AdvancedDroneConfig")
-            .Set("damage", 12f).Set("shotsPerSecond", 6f).Set("range", 12f).Set("maxHealth", 250f);
+            .Set("damage", 12f).Set("shotsPerSecond", 6f).Set("range", 12f).Set("maxHealth", 250f)
+            .Set("followOffset", new Vector2(-0.9f, -0.4f));
         public static readonly BossConfig Boss = Make<BossConfig>("BossConfig");
         public static readonly ExtraContent Extra = Make<ExtraContent>("ExtraContent");
         public static readonly SoldierConfig Soldier = MakeSoldiers();

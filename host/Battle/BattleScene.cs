@@ -227,7 +227,8 @@ namespace GameHost
                 .Set("grenadeThrower", b.Grenades).Set("droneManager", b.Drones).Set("advancedDroneManager", b.AdvancedDrones);
             b.Score.Set("waveManager", b.Waves);
 
-            Transform anchor = Parts.Node("CarryAnchor", b.Player.transform, new Vector3(0f, 1.5f, 0.8f)).transform;
+            // Far enough ahead that the largest carried item (the concrete barricade, turned any way) clears the player's capsule.
+            Transform anchor = Parts.Node("CarryAnchor", b.Player.transform, new Vector3(0f, 1.5f, 1.6f)).transform;
             Renderer preview = Parts.Visual("PlacementPreview", null, Vector3.zero, Vector3.one, Color.white);
             preview.enabled = false;
             b.Turrets.Set("config", Configs.Shop).Set("difficultyConfig", Configs.Difficulty).Set("wallet", b.Wallet)

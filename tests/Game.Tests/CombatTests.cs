@@ -183,14 +183,18 @@ namespace Game.Tests
         {
             string dir = Saved(more: s => { s.droneHealths.Add(120f); s.advancedDroneHealths.Add(250f); });
             string output = HostRun.Run(AdminContinue + "objects Drone(Clone)\nkey d down\nwait 1\nkey d up\nwait 1\n"
-                + "objects Drone(Clone)\nkey a down\nwait 1\nkey a up\npress g\n" + Sample(24, 0.5f, "objects Bullet\n"), dir);
+                + "objects Drone(Clone)\nkey a down\nwait 1\nkey a up\npress g\n" + Sample(360, 0.0333f, "objects Bullet\n") + "objects Drone(Clone)\n", dir);
 
             // Hovering beside and above the player at (0, -4), and along when it walks 6 units east.
             List<Vector3> drones = At(output, "Drone(Clone)");
             Assert.Equal(0.9f, drones[0].x, 1);
             Assert.Equal(3.3f, drones[0].y, 0);
             Assert.InRange(drones[1].x, 6.8f, 6.95f);
-            Assert.Contains(At(output, "Bullet(Clone)"), b => b.y > 1.5f); // shots come down from the drones
+            // The advanced drone flies over the left shoulder, the combat drone over the right; shots leave each one.
+            Vector3 combat = drones.Last(), advanced = At(output, "AdvancedDrone(Clone)").Last();
+            Assert.Equal(-1.8f, advanced.x - combat.x, 1);
+            foreach (Vector3 drone in new[] { combat, advanced })
+                Assert.Contains(At(output, "Bullet(Clone)"), b => b.y > 3f && Math.Abs(b.x - drone.x) < 0.4f);
             Assert.StartsWith("Dalga 1 temizlendi", Texts(output, "HUD/Hud/Wave").Last());
         }
 

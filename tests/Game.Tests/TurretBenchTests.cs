@@ -32,6 +32,7 @@ namespace Game.Tests
 
             string output = HostRun.Run(BenchWalk.To("TurretBench", start)
                 + "press e\nbutton POMPALI TARET\nbutton EN GÜÇLÜ\nbutton TurretBuild\nwait 0.1\nscreen\n"
+                + "objects Player\n" + Mouse(-760, 0) + "wait 1\n" + Mouse(0, 460) + "wait 1\n" + Mouse(740, -440) + "wait 1\nobjects Player\n"
                 + turretAt + "wait 0.2\npress leftButton\nwait 0.1\n"
                 + "press e\nbutton TurretTab2\nbutton TurretBarricadeBuy\npress r\n" + barricadeAt + "wait 0.2\npress leftButton\nwait 0.1\n"
                 + "press e\nbutton TurretTab5\nwait 0.1\nscreen\nobjects (Clone)\n", dir);
@@ -40,6 +41,10 @@ namespace Game.Tests
             // Building closes the menu and puts the turret in the player's hands.
             Assert.DoesNotContain(Panel, screens[1]);
             Assert.Equal("TARET #1 - TAŞINIYOR", BenchWalk.Text(screens[1], "HUD/TurretList/Row1/Text"));
+            // Turned round with the mouse, the carried turret doesn't push the player.
+            string[] stands = Regex.Matches(output, @"\nPlayer \(.*\)").Select(m => m.Value).ToArray();
+            Assert.Equal(2, stands.Length);
+            Assert.Equal(stands[0], stands[1]);
 
             // Placed: the manage tab lists it with the chosen weapon and priority; both were paid for.
             Assert.Equal("$550", BenchWalk.Text(screens[2], Panel + "/TurretMoney"));
