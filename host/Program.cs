@@ -1,4 +1,4 @@
-// The start: registers the game's scenes, starts the engine loop on "MainMenu" and runs the typed commands
+// The start: registers the game's scenes, starts the engine loop on "MainMenu" (or the scene after -scene) and runs the typed commands
 // from standard input (see README). The game reads its own -net... flags from the command line.
 using System;
 using System.Collections.Concurrent;
@@ -13,7 +13,8 @@ namespace GameHost
         {
             Console.OutputEncoding = System.Text.Encoding.UTF8;
             Scenes.Register();
-            Engine.Boot(typeof(MainMenu).Assembly, "MainMenu");
+            int scene = Array.IndexOf(args, "-scene");
+            Engine.Boot(typeof(MainMenu).Assembly, scene >= 0 && scene + 1 < args.Length ? args[scene + 1] : "MainMenu");
             Engine.Frame();
 
             var lines = new BlockingCollection<string>();

@@ -10,6 +10,7 @@ namespace GameHost
             Parts.NameLayers();
             Engine.RegisterScene("MainMenu", MenuScene.Build);
             BattleScene.Register();
+            Engine.RegisterScene("Samples", SampleScene.Build);
         }
     }
 }

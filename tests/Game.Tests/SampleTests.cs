@@ -1,6 +1,8 @@
-// S1: the sample components work on the stand-in, driven by its input devices and engine loop.
+// S1: the sample components work on the stand-in in the start program's scene "Samples", driven by its input
+// devices and engine loop.
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Game.Tests
@@ -16,14 +18,13 @@ namespace Game.Tests
         [Fact]
         public void MoveMeWheelAndCameraFollowTheirKeysAndMouse()
         {
-            var mover = new GameObject("Mover").AddComponent<MoveMe>();
-            var wheel = new GameObject("Wheel");
-            Rigidbody body = wheel.AddComponent<Rigidbody>();
-            wheel.AddComponent<ExampleWheelController>().acceleration = 1f;
-            var target = new GameObject("Target");
-            target.transform.position = new Vector3(0f, 0f, 10f);
-            var rotate = new GameObject("Camera").AddComponent<CameraMouseRotate>();
-            rotate.target = target.transform;
+            GameHost.Scenes.Register();
+            SceneManager.LoadScene("Samples");
+            Frames(1);
+            var mover = Object.FindAnyObjectByType<MoveMe>();
+            Rigidbody body = Object.FindAnyObjectByType<ExampleWheelController>().GetComponent<Rigidbody>();
+            var rotate = Object.FindAnyObjectByType<CameraMouseRotate>();
+            Vector3 moverStart = mover.transform.position, cameraStart = rotate.transform.position;
 
             InputDriver.SetButton("w", true);
             InputDriver.SetButton("upArrow", true);
@@ -33,15 +34,10 @@ namespace Game.Tests
             InputDriver.SetButton("upArrow", false);
             Frames(1);
 
-            Assert.InRange(mover.transform.position.z, 0.9f, 1.1f);
+            Assert.InRange(mover.transform.position.z - moverStart.z, 0.9f, 1.1f);
             Assert.True(body.angularVelocity.x < 0f);
             // Mouse X moved left, so the camera drifts right around its target.
-            Assert.True(rotate.transform.position.x > 0f);
-
-            Object.DestroyImmediate(mover.gameObject);
-            Object.DestroyImmediate(wheel);
-            Object.DestroyImmediate(target);
-            Object.DestroyImmediate(rotate.gameObject);
+            Assert.True(rotate.transform.position.x > cameraStart.x);
         }
     }
 }
