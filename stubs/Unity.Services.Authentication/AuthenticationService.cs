@@ -1,5 +1,6 @@
 // Stand-in for Unity.Services.Authentication: AuthenticationService and the SetProfile option. A sign-in
-// service is not rebuilt: anonymous sign-in succeeds locally, under the profile given at initialisation.
+// service is not rebuilt: anonymous sign-in succeeds locally; the profile SetProfile gives is kept in the
+// initialisation options and not read.
 using System.Threading.Tasks;
 using Unity.Services.Core;
 

@@ -1,5 +1,4 @@
 // B10 (JOBS.md): recruiting at the barracks bench, played through the host by typed commands.
-using System.IO;
 using Xunit;
 
 namespace Game.Tests
@@ -13,23 +12,20 @@ namespace Game.Tests
         {
             // A new game: the barracks stays shut before its wave (ShopConfig.BarracksUnlockWave).
             string locked = HostRun.Run(BenchWalk.To("Barracks") + "press e\nscreen\n");
-            Assert.Equal("Kışla · 20. dalgada açılır", BenchWalk.Text(locked, "HUD/Prompt"));
+            Assert.Equal("Kışla · 20. dalgada açılır", HostRun.Text(locked, "HUD/Prompt"));
             Assert.DoesNotContain(Panel, locked);
 
             // A game saved at the end of wave 20, continued.
-            string dir = HostRun.NewDataDir();
-            File.WriteAllText(Path.Combine(dir, "save0.json"),
-                "{\"scene\":\"Arena\",\"difficulty\":1,\"wave\":20,\"money\":2000,\"score\":0,\"playerHealth\":100,"
-                + "\"upgradeLevels\":[0,0,0],\"primaryWeapon\":\"\",\"generatorHealth\":1000}");
+            string dir = BattleBot.Saved(BattleBot.Save("Arena", 20, "", s => s.money = 2000));
             string output = HostRun.Run(BenchWalk.To("Barracks", "button Continue\nbutton Save1\nwait 1\n")
                 + "press e\nbutton KESKİN NİŞANCI\nbutton BarracksRecruit\n"
                 + "button BarracksTreeSniper\nbutton Keskin Atış\nbutton BarracksUpgradeBuy\nwait 0.1\nscreen\nobjects Soldier_\n", dir);
 
-            Assert.Equal("$1,350", BenchWalk.Text(output, Panel + "/BarracksMoney"));
-            Assert.Equal("SAHADA 1 / 6", BenchWalk.Text(output, Panel + "/BarracksCount"));
-            Assert.Equal("SAHADA", BenchWalk.Text(output, Panel + "/BarracksCards/BarracksSniper/PricePlate/Price"));
-            Assert.Equal("ALINDI", BenchWalk.Text(output, Panel + "/BarracksUpgrades/BarracksNodes/BarracksNode3/Price"));
-            Assert.Equal("$400", BenchWalk.Text(output, Panel + "/BarracksUpgrades/BarracksNodes/BarracksNode4/Price"));
+            Assert.Equal("$1,350", HostRun.Text(output, Panel + "/BarracksMoney"));
+            Assert.Equal("SAHADA 1 / 6", HostRun.Text(output, Panel + "/BarracksCount"));
+            Assert.Equal("SAHADA", HostRun.Text(output, Panel + "/BarracksCards/BarracksSniper/PricePlate/Price"));
+            Assert.Equal("ALINDI", HostRun.Text(output, Panel + "/BarracksUpgrades/BarracksNodes/BarracksNode3/Price"));
+            Assert.Equal("$400", HostRun.Text(output, Panel + "/BarracksUpgrades/BarracksNodes/BarracksNode4/Price"));
             Assert.Contains("Soldier_Sniper(Clone)", output);
         }
     }

@@ -1,6 +1,7 @@
 // Plays a battle as a player would, through the host's typed commands on a live process: reads what
 // `objects` and `screen` print, aims the pointer at the nearest living zombie and shoots it, walks over
-// power-ups. Also writes the saves (as GameSaver writes them) that the battle tests continue from.
+// power-ups. Also writes, through SaveSystem.Save, the saves that the battle tests continue from, and points the
+// pointer at a point offset from the player through the battle camera.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -8,7 +9,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
-using UnityEngine;
 
 namespace Game.Tests
 {
@@ -26,11 +26,23 @@ namespace Game.Tests
             process = HostRun.Start(DataDir);
         }
 
-        /// <summary>A data folder holding save slot 1 (and more slots, in order), as GameSaver writes them.</summary>
+        private static readonly object SaveLock = new object();
+
+        /// <summary>A data folder holding save slot 1 (and more slots, in order), written by the game's SaveSystem.</summary>
         public static string Saved(params SaveData[] saves)
         {
             string dir = HostRun.NewDataDir();
-            for (int i = 0; i < saves.Length; i++) File.WriteAllText(Path.Combine(dir, "save" + i + ".json"), JsonUtility.ToJson(saves[i]));
+            // SaveSystem writes under GAME_DATA_DIR, which this process shares with the tests that run beside it.
+            lock (SaveLock)
+            {
+                string before = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
+                Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
+                try
+                {
+                    for (int i = 0; i < saves.Length; i++) SaveSystem.Save(i, saves[i]);
+                }
+                finally { Environment.SetEnvironmentVariable("GAME_DATA_DIR", before); }
+            }
             return dir;
         }
 
@@ -77,15 +89,7 @@ namespace Game.Tests
         }
 
         /// <summary>The text `screen` shows at the path (its end), or null.</summary>
-        public string Text(string path)
-        {
-            foreach (string line in Do("screen").Split('\n'))
-            {
-                int colon = line.IndexOf(": ", StringComparison.Ordinal);
-                if (colon > 0 && line.Substring(0, colon).EndsWith(path, StringComparison.Ordinal)) return line.Substring(colon + 2);
-            }
-            return null;
-        }
+        public string Text(string path) => HostRun.Text(Do("screen"), path);
 
         /// <summary>Active objects whose names hold one of the parts, with their ground position.</summary>
         public List<(string path, float x, float z)> Objects(params string[] parts)
@@ -119,18 +123,22 @@ namespace Game.Tests
 
         public (float x, float z) Player() => Objects("Player").Where(o => o.path == "Player").Select(o => (o.x, o.z)).First();
 
-        /// <summary>
-        /// The pointer position over a ground offset from the player (toward it, 4 units out, unless exact): the
-        /// battle camera looks north, 60° down from 20 units away, with a 60° view on the 1920 x 1080 screen.
-        /// </summary>
+        /// <summary>The pointer position over a ground offset from the player (toward it, 4 units out, unless exact).</summary>
         public static string MouseToward(float dx, float dz, bool exact = false)
         {
             float length = MathF.Max(MathF.Sqrt(dx * dx + dz * dz), 0.01f);
-            dx *= exact ? 1f : 4f / length;
-            dz *= exact ? 1f : 4f / length;
-            float tan = MathF.Tan(MathF.PI / 6f), depth = 20f + 0.5f * dz;
+            return MouseAt(dx * (exact ? 1f : 4f / length), 0f, dz * (exact ? 1f : 4f / length));
+        }
+
+        /// <summary>
+        /// The pointer position over a point offset from the player (dx east, dy up, dz north): the battle camera
+        /// looks north, 60° down from 20 units away, with a 60° view on the 1920 x 1080 screen.
+        /// </summary>
+        public static string MouseAt(float dx, float dy, float dz)
+        {
+            float tan = MathF.Tan(MathF.PI / 6f), depth = 20f + 0.5f * dz - 0.8660254f * dy;
             return string.Format(CultureInfo.InvariantCulture, "mouse {0:0.#} {1:0.#}",
-                960f + 960f * dx / (depth * tan * 16f / 9f), 540f + 540f * 0.8660254f * dz / (depth * tan));
+                960f + 960f * dx / (depth * tan * 16f / 9f), 540f + 540f * (0.8660254f * dz + 0.5f * dy) / (depth * tan));
         }
 
         /// <summary>
@@ -175,7 +183,7 @@ namespace Game.Tests
             for (float t = 0f; t < seconds; t += 1f)
             {
                 string screen = Do("screen");
-                string hint = screen.Split('\n').Where(l => l.StartsWith("TutorialHints/Text: ")).Select(l => l.Substring(20)).FirstOrDefault();
+                string hint = HostRun.Text(screen, "TutorialHints/Text");
                 if (hint != null && hint != shown) banner(hint);
                 shown = hint;
                 if (screen.Contains("temizlendi")) return true;

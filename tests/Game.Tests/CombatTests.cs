@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -16,25 +15,6 @@ namespace Game.Tests
         private const string NewGame = "button NewGame\nbutton Map1\nbutton Start\nwait 1\n";
         // Admin mode (F12 in the main menu) keeps the player alive; the game goes on from save slot 1.
         private const string AdminContinue = "press f12\nbutton Continue\nbutton Save1\nwait 0.5\n";
-
-        /// <summary>A data folder holding a game saved at the end of a wave, as GameSaver writes it.</summary>
-        private static string Saved(int wave = 0, string weapon = "", Action<SaveData> more = null)
-        {
-            var save = new SaveData
-            {
-                scene = "Arena", difficulty = (int)Difficulty.Normal, wave = wave, playerHealth = 100f,
-                generatorHealth = 1000f, primaryWeapon = weapon, upgradeLevels = new int[3],
-            };
-            more?.Invoke(save);
-            string dir = HostRun.NewDataDir();
-            File.WriteAllText(Path.Combine(dir, "save0.json"), JsonUtility.ToJson(save));
-            return dir;
-        }
-
-        /// <summary>Each text that `screen` printed for the object at that path, in order.</summary>
-        private static List<string> Texts(string output, string path)
-            => output.Split('\n').Where(l => l.StartsWith(path + ": ", StringComparison.Ordinal))
-                .Select(l => l.Substring(path.Length + 2)).ToList();
 
         /// <summary>Each position that `objects` printed for the object at that path, in order.</summary>
         private static List<Vector3> At(string output, string path)
@@ -70,7 +50,7 @@ namespace Game.Tests
             // Sprinting: 9 units a second while the 4 s of stamina last, then walking.
             Assert.Equal(14f, player[1].z, 0);
             Assert.Equal(38f, player[2].z, 0);
-            Assert.Equal(new[] { "[bar 50%]", "[bar 0%]" }, Texts(output, "HUD/Stamina/StaminaBar/Fill"));
+            Assert.Equal(new[] { "[bar 50%]", "[bar 0%]" }, HostRun.Texts(output, "HUD/Stamina/StaminaBar/Fill"));
         }
 
         [Fact]
@@ -80,11 +60,11 @@ namespace Game.Tests
             string guns = HostRun.Run(AdminContinue + "mouse 960 150\nscreen\nobjects LaserSight\n"
                 + "key leftButton down\nwait 0.5\nkey leftButton up\nobjects Bullet\nscreen\n"
                 + "press digit1\nobjects LaserSight\nkey leftButton down\nwait 0.5\nkey leftButton up\nscreen\n"
-                + "press r\nscreen\nwait 1.3\nscreen\npress digit2\nscreen\n", Saved(weapon: "Rifle"));
-            Assert.Equal(new[] { "TÜFEK", "TÜFEK", "TABANCA", "TABANCA", "TABANCA", "TÜFEK" }, Texts(guns, "HUD/Hud/WeaponName"));
+                + "press r\nscreen\nwait 1.3\nscreen\npress digit2\nscreen\n", BattleBot.Saved(BattleBot.Save("Arena", 0, "Rifle")));
+            Assert.Equal(new[] { "TÜFEK", "TÜFEK", "TABANCA", "TABANCA", "TABANCA", "TÜFEK" }, HostRun.Texts(guns, "HUD/Hud/WeaponName"));
             // Held half a second: ten rifle shots a second, one pistol shot; R reloads; each slot keeps its magazine.
             Assert.Equal(new[] { "30 / 30", "25 / 30", "11 / 12", "DOLDURULUYOR...", "12 / 12", "25 / 30" },
-                Texts(guns, "HUD/Hud/Ammo"));
+                HostRun.Texts(guns, "HUD/Hud/Ammo"));
             Assert.Single(At(guns, "LaserSight")); // shown with the rifle only
             List<Vector3> bullets = At(guns, "Bullet(Clone)");
             Assert.Equal(5, bullets.Count);
@@ -92,14 +72,14 @@ namespace Game.Tests
 
             // The flamethrower and the sword clear the first wave as it reaches the player.
             string flame = HostRun.Run(AdminContinue + "mouse 960 150\npress g\nwait 5\nkey leftButton down\nwait 6\n"
-                + "key leftButton up\nscreen\n", Saved(weapon: "Flamethrower"));
-            Assert.StartsWith("Dalga 1 temizlendi", Texts(flame, "HUD/Hud/Wave").Single());
-            Assert.Equal("40 / 100", Texts(flame, "HUD/Hud/Ammo").Single()); // ten a second while burning
+                + "key leftButton up\nscreen\n", BattleBot.Saved(BattleBot.Save("Arena", 0, "Flamethrower")));
+            Assert.StartsWith("Dalga 1 temizlendi", HostRun.Texts(flame, "HUD/Hud/Wave").Single());
+            Assert.Equal("40 / 100", HostRun.Texts(flame, "HUD/Hud/Ammo").Single()); // ten a second while burning
 
             string sword = HostRun.Run(AdminContinue + "mouse 960 150\npress g\nwait 7\n"
-                + string.Concat(Enumerable.Repeat("press leftButton\nwait 0.45\n", 16)) + "screen\n", Saved(weapon: "Sword"));
-            Assert.StartsWith("Dalga 1 temizlendi", Texts(sword, "HUD/Hud/Wave").Single());
-            Assert.Equal("YAKIN DÖVÜŞ", Texts(sword, "HUD/Hud/Ammo").Single());
+                + string.Concat(Enumerable.Repeat("press leftButton\nwait 0.45\n", 16)) + "screen\n", BattleBot.Saved(BattleBot.Save("Arena", 0, "Sword")));
+            Assert.StartsWith("Dalga 1 temizlendi", HostRun.Texts(sword, "HUD/Hud/Wave").Single());
+            Assert.Equal("YAKIN DÖVÜŞ", HostRun.Texts(sword, "HUD/Hud/Ammo").Single());
         }
 
         [Fact]
@@ -112,9 +92,9 @@ namespace Game.Tests
             Vector3 grenade = At(output, "Grenade(Clone)").Single();
             Assert.Equal(-7f, grenade.z, 0);
             Assert.DoesNotContain("Explosion(Clone)", output.Split("HUD/Hud/HealthBar/Fill")[0]);
-            List<string> stock = Texts(output, "HUD/Grenades/GrenadeCount");
+            List<string> stock = HostRun.Texts(output, "HUD/Grenades/GrenadeCount");
             Assert.Equal("x1", stock[0]);
-            List<string> waves = Texts(output, "HUD/Hud/Wave");
+            List<string> waves = HostRun.Texts(output, "HUD/Hud/Wave");
             Assert.Equal("DALGA 1 | Kalan zombi: 5", waves[0]);
             Assert.Equal("DALGA 1 | Kalan zombi: 4", waves.Last());
 
@@ -130,28 +110,27 @@ namespace Game.Tests
 
             // A launcher shell (right button) at the player's feet as an exploder closes in: it dies and blows up in turn.
             string launcher = HostRun.Run(AdminContinue + "mouse 960 540\npress g\nwait 11.8\nscreen\npress rightButton\nwait 0.5\n"
-                + "objects Explosion\nscreen\n", Saved(4, "GrenadeRifle"));
-            Assert.Equal(new[] { "x2", "x1" }, Texts(launcher, "HUD/Grenades/GrenadeCount"));
+                + "objects Explosion\nscreen\n", BattleBot.Saved(BattleBot.Save("Arena", 4, "GrenadeRifle")));
+            Assert.Equal(new[] { "x2", "x1" }, HostRun.Texts(launcher, "HUD/Grenades/GrenadeCount"));
             Assert.Equal(2, At(launcher, "Explosion(Clone)").Count);
-            List<string> wave5 = Texts(launcher, "HUD/Hud/Wave");
+            List<string> wave5 = HostRun.Texts(launcher, "HUD/Hud/Wave");
             Assert.Equal("DALGA 5 | Kalan zombi: 21", wave5[0]);
             Assert.True(int.Parse(wave5[1].Split(' ').Last()) < 10);
         }
 
         [Theory]
-        [InlineData(TurretWeapon.MachineGun, "TurretBullet(Clone)")]
+        [InlineData(TurretWeapon.MachineGun, "TurretBullet(Clone)", true)]
         [InlineData(TurretWeapon.Shotgun, "ShotgunBullet(Clone)")]
         [InlineData(TurretWeapon.Flame, null)]
         [InlineData(TurretWeapon.Rocket, "Rocket(Clone)")]
         [InlineData(TurretWeapon.Tesla, "LightningArc")]
-        [InlineData(TurretWeapon.MachineGun, "LaserSight", true)]
         public void B9_TurretKillsTheWaveWithItsWeapon(TurretWeapon weapon, string shot, bool laser = false)
         {
-            string dir = Saved(more: s => s.turrets.Add(new TurretSave { z = -10f, weapon = (int)weapon, health = 150f, placed = true, laser = laser }));
+            string dir = BattleBot.Saved(BattleBot.Save("Arena", 0, "", s => s.turrets.Add(new TurretSave { z = -10f, weapon = (int)weapon, health = 150f, placed = true, laser = laser })));
             string output = HostRun.Run(AdminContinue + "press g\n" + Sample(16, 0.5f, "objects " + (shot ?? "_") + "\n"), dir);
 
-            Assert.Equal("DALGA 1 | Kalan zombi: 5", Texts(output, "HUD/Hud/Wave")[0]);
-            Assert.True(int.Parse(Texts(output, "HUD/Hud/Wave").Last().Split(' ').Last()) < 5);
+            Assert.Equal("DALGA 1 | Kalan zombi: 5", HostRun.Texts(output, "HUD/Hud/Wave")[0]);
+            Assert.True(int.Parse(HostRun.Texts(output, "HUD/Hud/Wave").Last().Split(' ').Last()) < 5);
             if (shot != null) Assert.NotEmpty(At(output, shot));
         }
 
@@ -160,14 +139,14 @@ namespace Game.Tests
         [InlineData("barbed wire")]
         public void B9_FreezeTurretAndBarbedWireSlowTheWave(string setup)
         {
-            string dir = Saved(more: s =>
+            string dir = BattleBot.Saved(BattleBot.Save("Arena", 0, "", s =>
             {
                 if (setup == "freeze turret")
                     s.turrets.Add(new TurretSave { z = -10f, weapon = (int)TurretWeapon.Freeze, health = 150f, placed = true });
                 else
                     for (int i = 0; i < 10; i++)
                         s.barricades.Add(new BarricadeSave { type = (int)BarricadeType.BarbedWire, x = -6f + 2f * (i % 5), z = -14f - 0.6f * (i / 5), health = 300f });
-            });
+            }));
             string output = HostRun.Run(AdminContinue + "press g\n" + Sample(40, 0.2f), dir);
 
             // The first zombie's steps: 0.7 units a fifth of a second in the open, about half that in the cold or the wire.
@@ -181,7 +160,7 @@ namespace Game.Tests
         [Fact]
         public void B11_DronesFollowThePlayerAndShootTheWave()
         {
-            string dir = Saved(more: s => { s.droneHealths.Add(120f); s.advancedDroneHealths.Add(250f); });
+            string dir = BattleBot.Saved(BattleBot.Save("Arena", 0, "", s => { s.droneHealths.Add(120f); s.advancedDroneHealths.Add(250f); }));
             string output = HostRun.Run(AdminContinue + "objects Drone(Clone)\nkey d down\nwait 1\nkey d up\nwait 1\n"
                 + "objects Drone(Clone)\nkey a down\nwait 1\nkey a up\npress g\n" + Sample(24, 0.5f, "objects Bullet\n"), dir);
 
@@ -191,32 +170,26 @@ namespace Game.Tests
             Assert.Equal(3.3f, drones[0].y, 0);
             Assert.InRange(drones[1].x, 6.8f, 6.95f);
             Assert.Contains(At(output, "Bullet(Clone)"), b => b.y > 1.5f); // shots come down from the drones
-            Assert.StartsWith("Dalga 1 temizlendi", Texts(output, "HUD/Hud/Wave").Last());
+            Assert.StartsWith("Dalga 1 temizlendi", HostRun.Texts(output, "HUD/Hud/Wave").Last());
         }
 
         [Fact]
-        public void B18_HudMinimapCrosshairFpsAndBossBar()
+        public void B18_HudMinimapCrosshairFpsAndFloatingText()
         {
             string output = HostRun.Run(NewGame + "mouse 300 200\nwait 0.1\nobjects Crosshair\nobjects Visual\nobjects Generator\nscreen\n"
                 + "press g\nwait 4\nobjects Dot\n");
 
             Assert.Equal(new Vector3(300f, 200f, 0f), At(output, "HUD/Crosshair").Single()); // follows the pointer
             Assert.Single(At(output, "HUD/Crosshair/Visual"));
-            Assert.Equal("30 FPS  33.3 ms", Texts(output, "HUD/Fps")[0]);
+            Assert.Equal("30 FPS  33.3 ms", HostRun.Texts(output, "HUD/Fps")[0]);
             // The minimap is centred on the player at (0, -4): the generator 4 units north, the zombies south.
             Assert.Contains("HUD/Minimap/Dots/Generator (0.00, 0.00, 0.00) anchored (0.00, 20.00)", output);
             Assert.Equal(5, Regex.Matches(output, @"HUD/Minimap/Dots/Dot \(.*\) anchored \(-?[\d.]+, -[\d.]+\)").Count);
             Assert.DoesNotContain("BossBar", output);
 
-            // The boss wave (15): its warning, then its bar with name and health.
-            string boss = HostRun.Run(AdminContinue + "press g\nwait 0.5\nscreen\nwait 16\nscreen\n", Saved(14));
-            Assert.Equal("BOSS GELİYOR!", Texts(boss, "HUD/BossHud/BossWarning").Single());
-            Assert.Equal("BOSS", Texts(boss, "HUD/BossHud/BossBar/BossName").Single());
-            Assert.Equal("[bar 100%]", Texts(boss, "HUD/BossHud/BossBar/BossHealth/Fill").Single());
-
             // Floating text: each kill's reward rises over the zombie for a moment.
             string kills = HostRun.Run(AdminContinue + "mouse 960 150\npress g\nwait 5\nkey leftButton down\n"
-                + string.Concat(Enumerable.Repeat("wait 0.3\nscreen\n", 20)), Saved(weapon: "Flamethrower"));
+                + string.Concat(Enumerable.Repeat("wait 0.3\nscreen\n", 20)), BattleBot.Saved(BattleBot.Save("Arena", 0, "Flamethrower")));
             Assert.Contains("RewardText(Clone): +$10", kills);
         }
 

@@ -12,11 +12,6 @@ namespace Game.Tests
         /// <summary>Typed commands that print the selected entry (its chevron) and the panels shown.</summary>
         public const string Probe = "objects Chevron\nobjects Panel";
 
-        /// <summary>The text that `screen` printed for the object at that path, or null.</summary>
-        public static string Text(string screen, string path)
-            => screen.Split('\n').Where(l => l.StartsWith(path + ": ", StringComparison.Ordinal))
-                .Select(l => l.Substring(path.Length + 2)).FirstOrDefault();
-
         /// <summary>The selected entry and the panels shown, from the output of Probe.</summary>
         public static string Shown(string probe)
             => string.Join(" ", probe.Split('\n').Select(l => Regex.Match(l, @"^(\S+) \(-?\d")).Where(m => m.Success)
@@ -46,8 +41,8 @@ namespace Game.Tests
                 "button Multiplayer\n" + Menu.Probe);
 
             Assert.Equal(new[] { "YENİ OYUN", "DEVAM ET", "ÇOK OYUNCULU", "AYARLAR", "BAŞARIMLAR", "ÇIKIŞ" },
-                new[] { "NewGame", "Continue", "Multiplayer", "Settings", "Achievements", "Quit" }.Select(e => Menu.Text(steps[0], "Menu/Entries/" + e + "/Label")));
-            Assert.Equal("Kayıt yok", Menu.Text(steps[0], "Menu/Entries/Continue/Info"));
+                new[] { "NewGame", "Continue", "Multiplayer", "Settings", "Achievements", "Quit" }.Select(e => HostRun.Text(steps[0], "Menu/Entries/" + e + "/Label")));
+            Assert.Equal("Kayıt yok", HostRun.Text(steps[0], "Menu/Entries/Continue/Info"));
             Assert.Equal("NewGame NewGamePanel", Menu.Shown(steps[0]));
             Assert.Equal("NewGame NewGamePanel", Menu.Shown(steps[1])); // Continue does nothing without a save
             Assert.Equal("Multiplayer MultiplayerPanel", Menu.Shown(steps[2])); // Down skips the disabled Continue
@@ -68,13 +63,13 @@ namespace Game.Tests
                 "press enter\npress downArrow\npress enter\nscreen");
             string second = HostRun.Run("button Settings\nscreen\n", dir);
 
-            Assert.Equal("%100", Menu.Text(first[0], "Menu/SettingsPanel/Setting4/Detail"));
-            Assert.Equal("%0", Menu.Text(first[1], "Menu/SettingsPanel/Setting4/Detail"));
-            Assert.Equal("%10", Menu.Text(first[2], "Menu/SettingsPanel/Setting4/Detail"));
-            string fullScreen = Menu.Text(first[0], "Menu/SettingsPanel/Setting1/Detail");
-            Assert.Equal(fullScreen == "AÇIK" ? "KAPALI" : "AÇIK", Menu.Text(first[2], "Menu/SettingsPanel/Setting1/Detail"));
-            Assert.Equal(Menu.Text(first[2], "Menu/SettingsPanel/Setting1/Detail"), Menu.Text(second, "Menu/SettingsPanel/Setting1/Detail"));
-            Assert.Equal("%10", Menu.Text(second, "Menu/SettingsPanel/Setting4/Detail"));
+            Assert.Equal("%100", HostRun.Text(first[0], "Menu/SettingsPanel/Setting4/Detail"));
+            Assert.Equal("%0", HostRun.Text(first[1], "Menu/SettingsPanel/Setting4/Detail"));
+            Assert.Equal("%10", HostRun.Text(first[2], "Menu/SettingsPanel/Setting4/Detail"));
+            string fullScreen = HostRun.Text(first[0], "Menu/SettingsPanel/Setting1/Detail");
+            Assert.Equal(fullScreen == "AÇIK" ? "KAPALI" : "AÇIK", HostRun.Text(first[2], "Menu/SettingsPanel/Setting1/Detail"));
+            Assert.Equal(HostRun.Text(first[2], "Menu/SettingsPanel/Setting1/Detail"), HostRun.Text(second, "Menu/SettingsPanel/Setting1/Detail"));
+            Assert.Equal("%10", HostRun.Text(second, "Menu/SettingsPanel/Setting4/Detail"));
         }
 
         [Fact]
@@ -85,10 +80,10 @@ namespace Game.Tests
             string[] second = HostRun.Steps(dir, "button NewGame\nscreen", "press f12\nscreen");
 
             Assert.DoesNotContain("KİLİTLİ", first[0]);
-            Assert.Equal("METRO", Menu.Text(first[0], "Menu/NewGamePanel/Map2/Title"));
+            Assert.Equal("METRO", HostRun.Text(first[0], "Menu/NewGamePanel/Map2/Title"));
             Assert.Contains("Front BATI RAYLARI ", first[1]);
             Assert.DoesNotContain("KİLİTLİ", second[0]);
-            Assert.Equal("METRO · KİLİTLİ", Menu.Text(second[1], "Menu/NewGamePanel/Map2/Title"));
+            Assert.Equal("METRO · KİLİTLİ", HostRun.Text(second[1], "Menu/NewGamePanel/Map2/Title"));
         }
 
         [Fact]
@@ -109,7 +104,7 @@ namespace Game.Tests
             string second = HostRun.Run("button Multiplayer\nbutton HİKAYE MODU\nbutton ODA AÇ\nwait 2\nscreen\n", dir);
 
             // The join code field upper-cases and keeps letters and digits only.
-            Assert.Equal("ABC1X", Menu.Text(first[0], "Menu/MultiplayerPanel/Lobby/Idle/Mode/InputField/Area/Text"));
+            Assert.Equal("ABC1X", HostRun.Text(first[0], "Menu/MultiplayerPanel/Lobby/Idle/Mode/InputField/Area/Text"));
             Assert.Contains("Room/Text: • OYUNCU 1 ", first[1]); // no name yet
             // The field holds 16 characters; the brackets are cleaned away before the name goes to the room.
             Assert.Contains("Room/Text: • Ali Veli Kırkd ", first[2]);
@@ -132,17 +127,17 @@ namespace Game.Tests
                 "button Slot2\nbutton Map2\nbutton Start\nwait 0.5\nscreen\nobjects Front");
 
             string rows = steps[0];
-            Assert.Equal("ŞEHİR", Menu.Text(rows, "Menu/NewGamePanel/Map1/Title"));
-            Assert.Equal("METRO · KİLİTLİ", Menu.Text(rows, "Menu/NewGamePanel/Map2/Title"));
-            Assert.Equal("ŞEHİR haritasında 40. dalgaya ulaş.", Menu.Text(rows, "Menu/NewGamePanel/Map2/Detail"));
-            Assert.Equal("OTOBAN haritasında 60. dalgaya ulaş.", Menu.Text(rows, "Menu/NewGamePanel/Map4/Detail"));
-            Assert.Equal("SONSUZ", Menu.Text(rows, "Menu/NewGamePanel/Map5/Title"));
+            Assert.Equal("ŞEHİR", HostRun.Text(rows, "Menu/NewGamePanel/Map1/Title"));
+            Assert.Equal("METRO · KİLİTLİ", HostRun.Text(rows, "Menu/NewGamePanel/Map2/Title"));
+            Assert.Equal("ŞEHİR haritasında 40. dalgaya ulaş.", HostRun.Text(rows, "Menu/NewGamePanel/Map2/Detail"));
+            Assert.Equal("OTOBAN haritasında 60. dalgaya ulaş.", HostRun.Text(rows, "Menu/NewGamePanel/Map4/Detail"));
+            Assert.Equal("SONSUZ", HostRun.Text(rows, "Menu/NewGamePanel/Map5/Title"));
             Assert.Equal(new[] { "KOLAY", "NORMAL", "KABUS" },
-                Enumerable.Range(1, 3).Select(i => Menu.Text(rows, "Menu/NewGamePanel/Difficulty" + i + "/Title")));
+                Enumerable.Range(1, 3).Select(i => HostRun.Text(rows, "Menu/NewGamePanel/Difficulty" + i + "/Title")));
             Assert.Equal(new[] { "ŞEHİR · D12", "BOŞ", "BOŞ", "BOŞ", "BOŞ", "BOŞ" },
-                Enumerable.Range(1, 6).Select(i => Menu.Text(rows, "Menu/NewGamePanel/Slot" + i + "/Detail")));
-            Assert.Equal("BAŞLA", Menu.Text(rows, "Menu/NewGamePanel/Start/Title")); // the first empty slot is chosen
-            Assert.Equal("BAŞLA · YUVA 1 ÜZERİNE YAZILIR", Menu.Text(steps[1], "Menu/NewGamePanel/Start/Title"));
+                Enumerable.Range(1, 6).Select(i => HostRun.Text(rows, "Menu/NewGamePanel/Slot" + i + "/Detail")));
+            Assert.Equal("BAŞLA", HostRun.Text(rows, "Menu/NewGamePanel/Start/Title")); // the first empty slot is chosen
+            Assert.Equal("BAŞLA · YUVA 1 ÜZERİNE YAZILIR", HostRun.Text(steps[1], "Menu/NewGamePanel/Start/Title"));
             Assert.Empty(Menu.Errors(steps[2]));
             Assert.False(Menu.InMenu(steps[2]));
             // The locked map's click was ignored: the first map (Arena, its south gate) loaded.
@@ -160,17 +155,17 @@ namespace Game.Tests
                 "button Save1\nscreen",
                 "button Save2\nwait 0.5\nscreen\nobjects Front");
 
-            Assert.Equal("1/6 yuva", Menu.Text(steps[0], "Menu/Entries/Continue/Info"));
-            Assert.Equal("YUVA 1 · BOŞ", Menu.Text(steps[0], "Menu/ContinuePanel/Save1/Title"));
-            Assert.Equal("YUVA 2 · METRO", Menu.Text(steps[0], "Menu/ContinuePanel/Save2/Title"));
-            Assert.Equal("KABUS · Dalga 7 · $350 · 17.05.2024 14:30", Menu.Text(steps[0], "Menu/ContinuePanel/Save2/Detail"));
-            Assert.Null(Menu.Text(steps[0], "Menu/ContinuePanel/Delete1"));
-            Assert.Equal("SİL", Menu.Text(steps[0], "Menu/ContinuePanel/Delete2/Title"));
+            Assert.Equal("1/6 yuva", HostRun.Text(steps[0], "Menu/Entries/Continue/Info"));
+            Assert.Equal("YUVA 1 · BOŞ", HostRun.Text(steps[0], "Menu/ContinuePanel/Save1/Title"));
+            Assert.Equal("YUVA 2 · METRO", HostRun.Text(steps[0], "Menu/ContinuePanel/Save2/Title"));
+            Assert.Equal("KABUS · Dalga 7 · $350 · 17.05.2024 14:30", HostRun.Text(steps[0], "Menu/ContinuePanel/Save2/Detail"));
+            Assert.Null(HostRun.Text(steps[0], "Menu/ContinuePanel/Delete1"));
+            Assert.Equal("SİL", HostRun.Text(steps[0], "Menu/ContinuePanel/Delete2/Title"));
             Assert.True(Menu.InMenu(steps[1])); // an empty row loads nothing
             Assert.Empty(Menu.Errors(steps[2]));
             Assert.False(Menu.InMenu(steps[2]));
             Assert.Contains("Front BATI RAYLARI ", steps[2]); // the save's map, Metro
-            Assert.Equal("CASH: $350", Menu.Text(steps[2], "HUD/Hud/Money"));
+            Assert.Equal("CASH: $350", HostRun.Text(steps[2], "HUD/Hud/Money"));
         }
 
         [Fact]
@@ -187,18 +182,18 @@ namespace Game.Tests
                 "press delete\npress delete\nscreen",
                 "button Delete2\nbutton Delete2\nscreen\n" + Menu.Probe);
 
-            Assert.Equal("EMİN MİSİN?", Menu.Text(steps[0], "Menu/ContinuePanel/Delete1/Title"));
-            Assert.Equal("YUVA 1 SİLİNSİN Mİ?", Menu.Text(steps[0], "Menu/ContinuePanel/Save1/Title"));
-            Assert.Equal("SİL", Menu.Text(steps[1], "Menu/ContinuePanel/Delete1/Title"));
+            Assert.Equal("EMİN MİSİN?", HostRun.Text(steps[0], "Menu/ContinuePanel/Delete1/Title"));
+            Assert.Equal("YUVA 1 SİLİNSİN Mİ?", HostRun.Text(steps[0], "Menu/ContinuePanel/Save1/Title"));
+            Assert.Equal("SİL", HostRun.Text(steps[1], "Menu/ContinuePanel/Delete1/Title"));
             // Esc only cancelled: the cursor is still on the row, so the Delete key arms it again.
-            Assert.Equal("EMİN MİSİN?", Menu.Text(steps[2], "Menu/ContinuePanel/Delete1/Title"));
+            Assert.Equal("EMİN MİSİN?", HostRun.Text(steps[2], "Menu/ContinuePanel/Delete1/Title"));
             // Submit also cancels, and loads nothing.
-            Assert.Equal("SİL", Menu.Text(steps[3], "Menu/ContinuePanel/Delete1/Title"));
+            Assert.Equal("SİL", HostRun.Text(steps[3], "Menu/ContinuePanel/Delete1/Title"));
             Assert.Empty(Menu.Errors(steps[3]));
             Assert.True(Menu.InMenu(steps[3]));
-            Assert.Equal("YUVA 1 · BOŞ", Menu.Text(steps[4], "Menu/ContinuePanel/Save1/Title"));
-            Assert.Equal("1/6 yuva", Menu.Text(steps[4], "Menu/Entries/Continue/Info"));
-            Assert.Equal("Kayıt yok", Menu.Text(steps[5], "Menu/Entries/Continue/Info"));
+            Assert.Equal("YUVA 1 · BOŞ", HostRun.Text(steps[4], "Menu/ContinuePanel/Save1/Title"));
+            Assert.Equal("1/6 yuva", HostRun.Text(steps[4], "Menu/Entries/Continue/Info"));
+            Assert.Equal("Kayıt yok", HostRun.Text(steps[5], "Menu/Entries/Continue/Info"));
             Assert.Equal("NewGame NewGamePanel", Menu.Shown(steps[5]));
             Assert.Empty(Directory.GetFiles(dir, "save*"));
         }
@@ -209,7 +204,7 @@ namespace Game.Tests
             string dir = Rules.FreshDataDir();
             Achievements.Unlock("kills_1");
             Achievements.Unlock("limbs_100");
-            Assert.Equal("2/19", Menu.Text(HostRun.Run("screen\n", dir), "Menu/Entries/Achievements/Info"));
+            Assert.Equal("2/19", HostRun.Text(HostRun.Run("screen\n", dir), "Menu/Entries/Achievements/Info"));
         }
     }
 }

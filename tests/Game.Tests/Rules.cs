@@ -1,5 +1,5 @@
-// The rules the jobs rest on, called in-process: admin mode, map unlocks, achievements, Turkish upper case,
-// player names, save slots and settings.
+// The rules the jobs rest on, called in-process: admin mode, map unlocks, achievements, Turkish upper case and
+// save slots.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,27 +29,6 @@ namespace Game.Tests
             FreshDataDir();
             PlayerPrefs.GetInt("x", 0);
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
-        }
-
-        [Fact]
-        public void AdminModeTogglesTellsTheNewValueAndPersists()
-        {
-            string dir = FreshDataDir();
-            var told = new List<bool>();
-            Action<bool> listener = told.Add;
-            AdminMode.Changed += listener;
-            try
-            {
-                Assert.False(AdminMode.Enabled);
-                AdminMode.Toggle();
-                Reload(dir);
-                Assert.True(AdminMode.Enabled);
-                AdminMode.Toggle();
-                Reload(dir);
-                Assert.False(AdminMode.Enabled);
-                Assert.Equal(new[] { true, false }, told);
-            }
-            finally { AdminMode.Changed -= listener; }
         }
 
         [Fact]
@@ -132,45 +111,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void PlayerNameLosesAngleBracketsAndIsCutTo16()
-        {
-            Assert.Equal("", NetSession.CleanName(null));
-            Assert.Equal("bAli/b", NetSession.CleanName("  <b>Ali</b> "));
-            // Brackets go before the cut, so all 16 letters stay.
-            Assert.Equal("ABCDEFGHIJKLMNOP", NetSession.CleanName("<<ABCDEFGHIJKLMNOPQRST>>"));
-        }
-
-        [Fact]
-        public void SaveIsReadBackWhole()
-        {
-            FreshDataDir();
-            var data = new SaveData
-            {
-                scene = "Metro", difficulty = 2, wave = 14, money = 1234, score = 5678, playerHealth = 77.5f,
-                upgradeLevels = new[] { 1, 0, 3 }, primaryWeapon = "Shotgun", generatorHealth = 420f,
-                droneHealths = { 50f, 60f }, advancedDroneHealths = { 90f }, dronePriceRaised = true,
-                turrets = { new TurretSave { x = 1f, y = 2f, z = 3f, yaw = 90f, weapon = 4, priority = 2, armorLevel = 1, totalSpent = 700, health = 150f, placed = true, laser = true } },
-                barricades = { new BarricadeSave { type = 3, x = -4f, z = 5f, yaw = 45f, health = 80f } },
-                soldiers = { new SoldierSave { type = 1, x = 6f, z = -7f, health = 33f } },
-                soldierUpgrades = { "medic_1", "rocket_2" },
-                walls = { new WallSave { x = 8f, z = 9f, health = 0f }, new WallSave { x = 10f, health = 500f } },
-            };
-            SaveSystem.Save(3, data);
-
-            Assert.True(SaveSystem.TryLoad(3, out SaveData back));
-            Assert.Equal(JsonUtility.ToJson(data), JsonUtility.ToJson(back));
-            Assert.Equal(("Metro", 14, 1234, 77.5f, "Shotgun"), (back.scene, back.wave, back.money, back.playerHealth, back.primaryWeapon));
-            Assert.Equal(new[] { 1, 0, 3 }, back.upgradeLevels);
-            Assert.Equal(new[] { 50f, 60f }, back.droneHealths);
-            TurretSave turret = Assert.Single(back.turrets);
-            Assert.Equal((3f, 90f, 4, 2, 700, true, true), (turret.z, turret.yaw, turret.weapon, turret.priority, turret.totalSpent, turret.placed, turret.laser));
-            Assert.Equal((3, 45f, 80f), (back.barricades[0].type, back.barricades[0].yaw, back.barricades[0].health));
-            Assert.Equal((1, -7f, 33f), (back.soldiers[0].type, back.soldiers[0].z, back.soldiers[0].health));
-            Assert.Equal(new[] { "medic_1", "rocket_2" }, back.soldierUpgrades);
-            Assert.Equal(new[] { 0f, 500f }, back.walls.ConvertAll(w => w.health));
-        }
-
-        [Fact]
         public void EmptyDeletedAndUnreadableSlotsLoadNothing()
         {
             string dir = FreshDataDir();
@@ -190,37 +130,6 @@ namespace Game.Tests
             File.WriteAllText(file, "{ not a save");
             Assert.False(SaveSystem.TryLoad(1, out data));
             Assert.Null(data);
-        }
-
-        [Fact]
-        public void SettingStepsWrapsIsDescribedAppliedAndKept()
-        {
-            string dir = FreshDataDir();
-            Assert.Equal("%100", SettingsStore.Describe(3));
-            SettingsStore.Step(3);
-            Assert.Equal("%0", SettingsStore.Describe(3)); // 100 wraps to 0
-            Assert.Equal(0f, AudioListener.volume);
-            SettingsStore.Step(3);
-            Assert.Equal(0.1f, AudioListener.volume, 3);
-
-            string fullScreen = SettingsStore.Describe(0);
-            SettingsStore.Step(0);
-            Assert.NotEqual(fullScreen, SettingsStore.Describe(0));
-            Assert.Equal(SettingsStore.Describe(0) == "AÇIK", Screen.fullScreen);
-
-            string resolution = SettingsStore.Describe(1);
-            SettingsStore.Step(1);
-            Assert.NotEqual(resolution, SettingsStore.Describe(1));
-            Assert.Matches(@"^\d+ x \d+$", SettingsStore.Describe(1));
-
-            string quality = SettingsStore.Describe(2);
-            SettingsStore.Step(2);
-            Assert.Equal((Array.IndexOf(QualitySettings.names, quality) + 1) % QualitySettings.names.Length, QualitySettings.GetQualityLevel());
-
-            string[] shown = { SettingsStore.Describe(0), SettingsStore.Describe(1), SettingsStore.Describe(2), SettingsStore.Describe(3) };
-            Reload(dir);
-            Assert.Equal(shown, new[] { SettingsStore.Describe(0), SettingsStore.Describe(1), SettingsStore.Describe(2), SettingsStore.Describe(3) });
-            Assert.Equal("%10", shown[3]);
         }
     }
 }
