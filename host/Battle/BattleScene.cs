@@ -267,6 +267,8 @@ namespace GameHost
                 .Set("playerWeapon", b.Weapon).Set("generatorHealth", b.Generator.GetComponent<Health>()).Set("turretManager", b.Turrets)
                 .Set("barricadeManager", b.Barricades).Set("droneManager", b.Drones).Set("advancedDroneManager", b.AdvancedDrones)
                 .Set("soldierManager", b.Soldiers).Set("soldierUpgrades", b.SoldierUpgrades).Set("player", b.Player.transform);
+            b.GameManager.gameObject.AddComponent<AchievementTracker>().Set("gameManager", b.GameManager).Set("waveManager", b.Waves)
+                .Set("playerHealth", b.PlayerHealth).Set("playerWeapon", b.Weapon).Set("turretManager", b.Turrets);
             b.GameManager.Set("input", b.Input).Set("playerHealth", b.PlayerHealth).Set("playerMovement", b.Movement)
                 .Set("playerWeapon", b.Weapon).Set("waveManager", b.Waves).Set("scoreKeeper", b.Score);
         }
