@@ -92,7 +92,7 @@ namespace Game.Tests
         [Fact]
         public void B5_M6_SeveredLimbsAndCorpsesGoAfterTheWaveAndTheButcherUnlockStays()
         {
-            // The sword's heavy blow cuts limbs off; one more limb makes a hundred, and that unlocks "Kasap".
+            // The sword's heavy blow cuts limbs off; one more limb makes a hundred, and that unlocks "Kasap" (beside the first kill's).
             string dir = BattleBot.Saved(BattleBot.Save("Arena", 0, "Sword"));
             File.WriteAllText(Path.Combine(dir, "PlayerPrefs.json"), "{\"Stat.Limbs\":99}");
             using (var bot = new BattleBot(dir))
@@ -106,9 +106,9 @@ namespace Game.Tests
                 Assert.Empty(bot.Objects("SeveredLimb"));
                 Assert.Empty(bot.Objects("Zombie(Clone)"));
                 bot.Do("press escape\nbutton MainMenu\nwait 0.5");
-                Assert.Equal("1/19", bot.Text("Menu/Entries/Achievements/Info"));
+                Assert.Equal("2/19", bot.Text("Menu/Entries/Achievements/Info"));
             }
-            Assert.Contains("Menu/Entries/Achievements/Info: 1/19\n", HostRun.Run("screen\n", dir));
+            Assert.Contains("Menu/Entries/Achievements/Info: 2/19\n", HostRun.Run("screen\n", dir));
         }
     }
 }
