@@ -100,7 +100,11 @@ public class BenchInteractor : MonoBehaviour
             return;
         }
 
-        barricadeManager.Remove(FindRemovableBarricade());
+        Barricade removable = FindRemovableBarricade();
+        if (removable != null)
+        {
+            barricadeManager.Remove(removable);
+        }
     }
 
     // Barikat kaldırma mola aşamasına özeldir; savaş devam ederken [E] o barikatlara girmez (Tezgah/Top bu kısıtlamadan muaf).

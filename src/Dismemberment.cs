@@ -131,7 +131,8 @@ public static class Dismemberment
     static GameObject BuildPiece(SkinnedMeshRenderer skin, LimbTemplate template)
     {
         if (bakeBuffer == null) bakeBuffer = new Mesh { name = "DismemberBake" };
-        skin.BakeMesh(bakeBuffer, true);
+        // Baked unscaled: the piece's transform below carries the model's scale.
+        skin.BakeMesh(bakeBuffer, false);
         bakeBuffer.GetVertices(bakedVertices);
         bakeBuffer.GetNormals(bakedNormals);
 

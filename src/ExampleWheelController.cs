@@ -29,7 +29,7 @@ public class ExampleWheelController : MonoBehaviour
         }
 
         // Calculate motion angle from angular velocity of wheel with respect to its own rotation axis:
-        Vector3 localAngularVelocity = m_Rigidbody.angularVelocity;
+        Vector3 localAngularVelocity = transform.InverseTransformDirection(m_Rigidbody.angularVelocity);
         float motionAngle = -localAngularVelocity.x / 100.0f; // We divide by 100 because we set this.GetComponent<Rigidbody>().maxAngularVelocity of the wheels to 100
 
         if (motionVectorRenderer)

@@ -23,17 +23,22 @@ public static class Explosion
         if (centerDamage <= 0f)
             return;
 
+        var walls = new Dictionary<BreakableWall, float>();
         foreach (Collider c in Physics.OverlapSphere(center, radius, ~0, QueryTriggerInteraction.Ignore))
         {
             BreakableWall wall = c.GetComponentInParent<BreakableWall>();
             if (wall == null)
                 continue;
             // Measures to the nearest point of the collider, so a long wall is hit at full
-            // strength near its surface.
+            // strength near its surface. A wall with several colliders keeps its nearest distance
+            // and is hit once, as in Detonate.
             float distance = Vector3.Distance(center, ClosestPoint(c, center));
-            wall.GetComponent<Health>().TakeDamage(
-                Mathf.Lerp(centerDamage, edgeDamage, Mathf.Clamp01(distance / radius)));
+            if (!walls.TryGetValue(wall, out float existing) || distance < existing)
+                walls[wall] = distance;
         }
+        foreach (KeyValuePair<BreakableWall, float> entry in walls)
+            entry.Key.GetComponent<Health>().TakeDamage(
+                Mathf.Lerp(centerDamage, edgeDamage, Mathf.Clamp01(entry.Value / radius)));
     }
 
     public static void BroadcastVisual(Vector3 center, float radius)

@@ -177,7 +177,12 @@ public class NetGame : MonoBehaviour
         gateStart = Time.unscaledTime;
     }
 
-    void OnSceneReady(ulong sender, FastBufferReader r) => readyClients.Add(sender);
+    void OnSceneReady(ulong sender, FastBufferReader r)
+    {
+        readyClients.Add(sender);
+        // A peer still asking after the gate opened has missed GameGo, so it gets its own.
+        if (gateOpen) session.SendTo(sender, NetMsg.GameGo, (ref FastBufferWriter _) => { });
+    }
 
     void UpdateGateAsHost()
     {

@@ -97,8 +97,10 @@ public class NetLobbyPanel : MonoBehaviour
         AddText(mg, "Arkadaşının verdiği kodla katıl:", 20, TextDim, 270, 30);
         codeField = AddInput(mg, 304, "DAVET KODU", 10);
         codeField.characterValidation = TMP_InputField.CharacterValidation.Alphanumeric;
-        // Every typed character is upper-cased before it is inserted into the field.
-        codeField.onValidateInput = (input, index, added) => char.ToUpperInvariant(added);
+        // onValidateInput takes the place of characterValidation, so it keeps to letters and digits
+        // itself; every typed character is upper-cased before it is inserted into the field.
+        codeField.onValidateInput = (input, index, added) =>
+            added < 128 && char.IsLetterOrDigit(added) ? char.ToUpperInvariant(added) : '\0';
 
         // The task is discarded. JoinRoom and HostRoom catch all exceptions themselves and show
         // them in status.

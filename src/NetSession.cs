@@ -223,7 +223,11 @@ public class NetSession : MonoBehaviour
         var session = Create();
         session.JoinCode = "YEREL";
         session.Transport.SetConnectionData("127.0.0.1", port, "0.0.0.0");
-        session.Manager.StartHost();
+        if (!session.Manager.StartHost())
+        {
+            session.Close(null);
+            throw new Exception("Oda başlatılamadı.");
+        }
         session.AfterStart();
     }
 
@@ -232,7 +236,11 @@ public class NetSession : MonoBehaviour
         var session = Create();
         session.JoinCode = "YEREL";
         session.Transport.SetConnectionData(address, port);
-        session.Manager.StartClient();
+        if (!session.Manager.StartClient())
+        {
+            session.Close(null);
+            throw new Exception("Odaya bağlanılamadı.");
+        }
         session.AfterStart();
     }
 

@@ -31,7 +31,9 @@ public class NetTestBot : MonoBehaviour
     /// <summary>El yordamıyla test: istemci sahneyi host'tan geciktirerek yükler.</summary>
     public static float LoadDelay
     {
-        get => float.TryParse(Arg("-netLoadDelay"), out float v) ? v : 0f;
+        // Invariant culture, so "1.5" parses the same on every system locale.
+        get => float.TryParse(Arg("-netLoadDelay"), System.Globalization.NumberStyles.Float,
+            System.Globalization.CultureInfo.InvariantCulture, out float v) ? v : 0f;
     }
 
     private static string Arg(string flag)
@@ -66,14 +68,20 @@ public class NetTestBot : MonoBehaviour
             }
             else if (args[i] == "-netHost" && i + 1 < args.Length && NetSession.Instance == null)
             {
-                // ushort.Parse throws on a non-numeric or out-of-range port.
-                NetSession.HostDirect(ushort.Parse(args[i + 1]));
-                // Only host flags get AutoStart, since only the host may call StartGame.
-                new GameObject("NetAutoStart").AddComponent<AutoStart>();
+                // ushort.Parse throws on a non-numeric or out-of-range port, HostDirect on a port in
+                // use; either is logged, as the relay flags' failures are, and the menu stays usable.
+                try
+                {
+                    NetSession.HostDirect(ushort.Parse(args[i + 1]));
+                    // Only host flags get AutoStart, since only the host may call StartGame.
+                    new GameObject("NetAutoStart").AddComponent<AutoStart>();
+                }
+                catch (Exception e) { Debug.Log($"[NetBot] BAGLANTI_HATASI {e.Message}"); }
             }
             else if (args[i] == "-netJoin" && i + 2 < args.Length && NetSession.Instance == null)
             {
-                NetSession.JoinDirect(args[i + 1], ushort.Parse(args[i + 2]));
+                try { NetSession.JoinDirect(args[i + 1], ushort.Parse(args[i + 2])); }
+                catch (Exception e) { Debug.Log($"[NetBot] BAGLANTI_HATASI {e.Message}"); }
             }
         }
     }

@@ -281,7 +281,8 @@ public class PlayerWeapon : MonoBehaviour
         for (int i = 0; i < count; i++)
         {
             Zombie z = areaHits[i].GetComponentInParent<Zombie>();
-            if (z == null || z.Health.IsDead) continue;
+            // A zombie with several colliders burns only once per tick.
+            if (z == null || z.Health.IsDead || IsDuplicate(z, i)) continue;
             Vector3 dir = z.transform.position - transform.position;
             // Flatten so height difference does not affect the cone test.
             dir.y = 0f;

@@ -218,6 +218,8 @@ public class Soldier : MonoBehaviour
             upgrades.Changed -= ApplyUpgrades;
         }
         if (laser != null) Destroy(laser.gameObject);
+        // The range line's material was made at runtime, so it goes with the soldier.
+        if (rangeLine != null) Destroy(rangeLine.sharedMaterial);
     }
 
     public void Init(SoldierUpgrades soldierUpgrades)
@@ -426,6 +428,11 @@ public class Soldier : MonoBehaviour
         {
             return;
         }
+        // Proxies flash too, from their visual shots.
+        if (flashLight != null && flashLight.enabled && Time.time >= flashEndTime)
+        {
+            flashLight.enabled = false;
+        }
         if (IsProxy)
         {
             UpdateProxy(); return;
@@ -446,11 +453,6 @@ public class Soldier : MonoBehaviour
             // !repairing). Only engineers ever run UpdateRepair. Combat runs for a medic with
             // nothing to heal, for an engineer with nothing to repair, and always for other types.
             UpdateCombat();
-        }
-
-        if (flashLight != null && flashLight.enabled && Time.time >= flashEndTime)
-        {
-            flashLight.enabled = false;
         }
     }
 

@@ -241,6 +241,8 @@ public class Turret : MonoBehaviour
     {
         if (State != TurretState.Placed || health.IsDead)
         {
+            StopSpinning();
+            SetStream(false);
             HideLaser();
             return;
         }

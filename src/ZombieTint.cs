@@ -8,10 +8,10 @@ public class ZombieTint : MonoBehaviour
     private static readonly int BaseColorId = Shader.PropertyToID("_BaseColor");
     private static readonly int EmissionColorId = Shader.PropertyToID("_EmissionColor");
     /// <summary>
-    /// Shared across zombies and keyed by source material and tint, so equal tints reuse one
-    /// material per source rather than making one per renderer.
+    /// Shared across zombies and keyed by source material, tint and emission, so equal looks reuse
+    /// one material per source rather than making one per renderer.
     /// </summary>
-    private static readonly Dictionary<(Material, Color), Material> cache = new();
+    private static readonly Dictionary<(Material, Color, Color), Material> cache = new();
 
     private void Start()
     {
@@ -27,7 +27,7 @@ public class ZombieTint : MonoBehaviour
     private Material Tinted(Material source)
     {
         // A cached material that was destroyed reads as null and is rebuilt.
-        if (cache.TryGetValue((source, tint), out Material result) && result != null) return result;
+        if (cache.TryGetValue((source, tint, emission), out Material result) && result != null) return result;
         result = new Material(source);
         // Multiplies the source colour, so white leaves it unchanged.
         if (result.HasProperty(BaseColorId)) result.SetColor(BaseColorId, source.GetColor(BaseColorId) * tint);
@@ -36,7 +36,7 @@ public class ZombieTint : MonoBehaviour
             result.EnableKeyword("_EMISSION");
             result.SetColor(EmissionColorId, emission);
         }
-        cache[(source, tint)] = result;
+        cache[(source, tint, emission)] = result;
         return result;
     }
 }

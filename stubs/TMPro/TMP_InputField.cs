@@ -55,7 +55,7 @@ namespace TMPro
             set => m_CharacterValidation = value;
         }
 
-        /// <summary>Runs on each typed character after characterValidation; returning '\0' drops the character.</summary>
+        /// <summary>Runs on each typed character in place of characterValidation; returning '\0' drops the character.</summary>
         public OnValidateInput onValidateInput
         {
             get => m_OnValidateInput;
@@ -129,15 +129,15 @@ namespace TMPro
 
         /// <summary>
         /// Not a Unity API: one character typed by the player into the focused field, appended at the end:
-        /// characterValidation, then onValidateInput ('\0' drops it), then the character limit. Returns whether
+        /// onValidateInput ('\0' drops it), else characterValidation, then the character limit. Returns whether
         /// the field took it; an unfocused field takes nothing.
         /// </summary>
         public bool TypeCharacter(char c)
         {
             if (!m_AllowInput || !IsActive()) return false;
             int index = m_Text.Length;
-            if (m_CharacterValidation != CharacterValidation.None) c = Validate(c);
-            if (c != '\0' && m_OnValidateInput != null) c = m_OnValidateInput(m_Text, index, c);
+            if (m_OnValidateInput != null) c = m_OnValidateInput(m_Text, index, c);
+            else if (m_CharacterValidation != CharacterValidation.None) c = Validate(c);
             if (c == '\0') return false;
             if (m_CharacterLimit > 0 && m_Text.Length >= m_CharacterLimit) return false;
             m_Text += c;

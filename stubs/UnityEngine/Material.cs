@@ -49,6 +49,7 @@ namespace UnityEngine
         public void SetColor(int nameID, Color value) => colors[nameID] = value;
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => floats[nameID] = value;
+        public float GetFloat(int nameID) => floats.TryGetValue(nameID, out float f) ? f : 0f;
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
     }
 

@@ -240,6 +240,28 @@ namespace Game.Tests
             Assert.Contains("NetScoreboard/Board/Row/Text: A  <color=#9E9E9E>(sen)</color>", game);
         }
 
+        [Fact]
+        public void C2_DirectHostOnATakenPortSaysSoAndKeepsNoSession()
+        {
+            string port = Peer.FreePort();
+            using var first = new Peer("-netHost", port);
+            first.Run("wait 0.1");
+            string second = HostRun.Run("wait 0.1\nobjects Net\n", null, "-netHost", port);
+            Assert.Contains("[NetBot] BAGLANTI_HATASI Oda başlatılamadı.", second);
+            Assert.DoesNotContain("NetSession", second);
+        }
+
+        [Fact]
+        public void C1_APeerLoadedAfterTheGateTimedOutStillPlays()
+        {
+            // The host stops waiting after 90 s and plays on; the client, loaded a second later, is let in then.
+            string port = Peer.FreePort();
+            using var host = new Peer("-netHost", port, "-netBot");
+            using var client = new Peer("-netJoin", "127.0.0.1", port, "-netBot", "-netLoadDelay", "91");
+            Thread.Sleep(TimeSpan.FromSeconds(60));
+            client.Await(Client + "hız=1 ");
+        }
+
         private static float X(Match position) => float.Parse(position.Groups[1].Value, CultureInfo.InvariantCulture);
 
         private static string ReadWhenWritten(string path)

@@ -36,6 +36,15 @@ namespace Game.Tests
 
             Assert.InRange(mover.transform.position.z - moverStart.z, 0.9f, 1.1f);
             Assert.True(body.angularVelocity.x < 0f);
+            // A wheel turned to face along x still reads the spin about its own axis.
+            body.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+            body.angularVelocity = Vector3.zero;
+            InputDriver.SetButton("upArrow", true);
+            Frames(1);
+            InputDriver.SetButton("upArrow", false);
+            Renderer tyre = Object.FindAnyObjectByType<ExampleWheelController>().motionVectorRenderer;
+            // One frame's push of 1 about its own x: a motion amount of 1/100.
+            Assert.InRange(tyre.material.GetFloat(Shader.PropertyToID("_MotionAmount")), 0.009f, 0.011f);
             // Mouse X moved left, so the camera drifts right around its target.
             Assert.True(rotate.transform.position.x > cameraStart.x);
         }

@@ -2,6 +2,7 @@
 // host by typed commands on continued saves that hold the soldiers.
 using System;
 using System.Linq;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -96,6 +97,31 @@ namespace Game.Tests
             // At the wave's end the medic heals the wounded.
             Assert.Contains("Soldier_Medic(Clone)/SelectionRing", parts[1]);
             Assert.DoesNotContain("HealableRing", parts[1]);
+        }
+    }
+
+    /// <summary>A soldier mirrored from another player (C1), run in this process on the battle scene.</summary>
+    [Collection("Engine")]
+    public class ProxySoldierTests
+    {
+        [Fact]
+        public void C1_AMirroredSoldiersMuzzleFlashGoesOutAfterItsShots()
+        {
+            GameHost.Scenes.Register();
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Arena");
+            Engine.Frame();
+            Soldier soldier = UnityEngine.Object.Instantiate(GameHost.Prefabs.Soldiers[(int)SoldierType.Rifleman], new Vector3(0f, 0f, 5f), Quaternion.identity);
+            soldier.Init(null);
+            soldier.MakeProxy();
+            UnityEngine.Object.Instantiate(GameHost.Prefabs.Zombie, new Vector3(0f, 0f, 9f), Quaternion.identity);
+            Light flash = soldier.GetComponentInChildren<Light>(true);
+            bool flashed = false;
+            soldier.SetProxyPose(soldier.transform.position, 0f, 0f, true);
+            for (int i = 0; i < 30; i++, flashed |= flash.enabled) Engine.Frame();
+            soldier.SetProxyPose(soldier.transform.position, 0f, 0f, false);
+            for (int i = 0; i < 30; i++) Engine.Frame();
+            Assert.True(flashed);
+            Assert.False(flash.enabled);
         }
     }
 }
