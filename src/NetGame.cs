@@ -123,8 +123,8 @@ public class NetGame : MonoBehaviour
         session.Register(NetMsg.SceneReady, OnSceneReady);
         session.Register(NetMsg.GameGo,     (s, r) => OpenGate());
         CloseGate();
-        session.Register(NetMsg.SceneObject, OnSceneObject);
-        session.Register(NetMsg.SpecialWaveState, OnPowerUp);
+        session.Register(NetMsg.SceneOp, OnSceneOp);
+        session.Register(NetMsg.PowerUp, OnPowerUp);
 
         if (generator != null && !session.Manager.IsHost)
         {
@@ -149,7 +149,7 @@ public class NetGame : MonoBehaviour
         NetMute.Active = false;
         Time.timeScale = 1f;
         foreach (NetMsg t in new[] {
-            NetMsg.SceneReady, NetMsg.GameGo, NetMsg.SceneObject, NetMsg.SpecialWaveState,
+            NetMsg.SceneReady, NetMsg.GameGo, NetMsg.SceneOp, NetMsg.PowerUp,
             NetMsg.PlayerState, NetMsg.PlayerShot, NetMsg.DamagePlayer, NetMsg.Revive,
             NetMsg.WaveState, NetMsg.WaveEvent, NetMsg.Money, NetMsg.MoneySpend,
             NetMsg.MoneyAdd, NetMsg.GameOver, NetMsg.NextWaveRequest })
@@ -600,14 +600,14 @@ public class NetGame : MonoBehaviour
 
     void SendSceneOp(SceneOp op, float amount)
     {
-        session.Send(NetMsg.SceneObject, (ref FastBufferWriter w) =>
+        session.Send(NetMsg.SceneOp, (ref FastBufferWriter w) =>
         {
             w.WriteValueSafe((byte)op);
             w.WriteValueSafe(amount);
         });
     }
 
-    void OnSceneObject(ulong sender, FastBufferReader r)
+    void OnSceneOp(ulong sender, FastBufferReader r)
     {
         r.ReadValueSafe(out byte rawOp);
         r.ReadValueSafe(out float amount);
@@ -648,7 +648,7 @@ public class NetGame : MonoBehaviour
 
     void SendPowerUp(int id, int type, Vector3 position, ulong except)
     {
-        session.Send(NetMsg.SpecialWaveState, (ref FastBufferWriter w) =>
+        session.Send(NetMsg.PowerUp, (ref FastBufferWriter w) =>
         {
             w.WriteValueSafe(id);
             w.WriteValueSafe(type);

@@ -13,8 +13,8 @@ public enum NetMsg : byte
     // Battle (NetGame)
     SceneReady,
     GameGo,
-    SceneObject,
-    SpecialWaveState,
+    SceneOp,
+    PowerUp,
     PlayerState,
     PlayerShot,
     DamagePlayer,
