@@ -84,11 +84,11 @@ public class NetActors : MonoBehaviour
         Drone.AnySpawned += OnDroneSpawned;
         Drone.AnyRemoved += RemoveLocal;
 
-        session.Register(NetMsg.Structure, OnUpsert);
-        session.Register(NetMsg.StructureRequest, OnRemove);
-        session.Register(NetMsg.Actor, OnDamage);
+        session.Register(NetMsg.ActorInfo, OnUpsert);
+        session.Register(NetMsg.ActorRemove, OnRemove);
+        session.Register(NetMsg.ActorDamage, OnDamage);
         session.Register(NetMsg.ActorSnapshot, OnSnapshot);
-        session.Register(NetMsg.Effect, OnExplosion);
+        session.Register(NetMsg.Explosion, OnExplosion);
     }
 
     private void OnDestroy()
@@ -107,7 +107,7 @@ public class NetActors : MonoBehaviour
         {
             return;
         }
-        foreach (NetMsg msg in new[] { NetMsg.Structure, NetMsg.StructureRequest, NetMsg.Actor, NetMsg.ActorSnapshot, NetMsg.Effect })
+        foreach (NetMsg msg in new[] { NetMsg.ActorInfo, NetMsg.ActorRemove, NetMsg.ActorDamage, NetMsg.ActorSnapshot, NetMsg.Explosion })
         {
             session.Unregister(msg);
         }
@@ -192,7 +192,7 @@ public class NetActors : MonoBehaviour
 
     private void Announce(Info info)
     {
-        session.Send(NetMsg.Structure, (ref FastBufferWriter w) => w.WriteValueSafe(info), NetworkDelivery.ReliableFragmentedSequenced);
+        session.Send(NetMsg.ActorInfo, (ref FastBufferWriter w) => w.WriteValueSafe(info), NetworkDelivery.ReliableFragmentedSequenced);
     }
 
     private void HideLocal(Component actor)
@@ -202,7 +202,7 @@ public class NetActors : MonoBehaviour
             return;
         }
         uint id = local.Id;
-        session.Send(NetMsg.StructureRequest, (ref FastBufferWriter w) => w.WriteValueSafe(id), NetworkDelivery.ReliableFragmentedSequenced);
+        session.Send(NetMsg.ActorRemove, (ref FastBufferWriter w) => w.WriteValueSafe(id), NetworkDelivery.ReliableFragmentedSequenced);
     }
 
     private void RemoveLocal(Component actor)
@@ -216,7 +216,7 @@ public class NetActors : MonoBehaviour
         if (session.IsConnected)
         {
             uint id = local.Id;
-            session.Send(NetMsg.StructureRequest, (ref FastBufferWriter w) => w.WriteValueSafe(id), NetworkDelivery.ReliableFragmentedSequenced);
+            session.Send(NetMsg.ActorRemove, (ref FastBufferWriter w) => w.WriteValueSafe(id), NetworkDelivery.ReliableFragmentedSequenced);
         }
     }
 
@@ -258,7 +258,7 @@ public class NetActors : MonoBehaviour
         r.ReadValueSafe(out Info info);
         if (session.Manager.IsHost)
         {
-            session.Send(NetMsg.Structure, (ref FastBufferWriter w) => w.WriteValueSafe(info), NetworkDelivery.ReliableFragmentedSequenced, sender);
+            session.Send(NetMsg.ActorInfo, (ref FastBufferWriter w) => w.WriteValueSafe(info), NetworkDelivery.ReliableFragmentedSequenced, sender);
         }
         if (info.Id / OwnerStride == session.LocalId)
         {
@@ -366,7 +366,7 @@ public class NetActors : MonoBehaviour
         r.ReadValueSafe(out uint id);
         if (session.Manager.IsHost)
         {
-            session.Send(NetMsg.StructureRequest, (ref FastBufferWriter w) => w.WriteValueSafe(id), NetworkDelivery.ReliableFragmentedSequenced, sender);
+            session.Send(NetMsg.ActorRemove, (ref FastBufferWriter w) => w.WriteValueSafe(id), NetworkDelivery.ReliableFragmentedSequenced, sender);
         }
         DestroyProxy(id);
     }
@@ -433,11 +433,11 @@ public class NetActors : MonoBehaviour
         ulong owner = id / OwnerStride;
         if (session.Manager.IsHost)
         {
-            session.SendTo(owner, NetMsg.Actor, (ref FastBufferWriter w) => WriteDamage(ref w, id, amount), NetworkDelivery.ReliableFragmentedSequenced);
+            session.SendTo(owner, NetMsg.ActorDamage, (ref FastBufferWriter w) => WriteDamage(ref w, id, amount), NetworkDelivery.ReliableFragmentedSequenced);
         }
         else
         {
-            session.Send(NetMsg.Actor, (ref FastBufferWriter w) => WriteDamage(ref w, id, amount), NetworkDelivery.ReliableFragmentedSequenced);
+            session.Send(NetMsg.ActorDamage, (ref FastBufferWriter w) => WriteDamage(ref w, id, amount), NetworkDelivery.ReliableFragmentedSequenced);
         }
         return true; // consume locally; the owner applies it for real
     }
@@ -467,14 +467,14 @@ public class NetActors : MonoBehaviour
         if (session.Manager.IsHost)
         {
             ulong owner = id / OwnerStride;
-            session.SendTo(owner, NetMsg.Actor, (ref FastBufferWriter w) => WriteDamage(ref w, id, amount), NetworkDelivery.ReliableFragmentedSequenced);
+            session.SendTo(owner, NetMsg.ActorDamage, (ref FastBufferWriter w) => WriteDamage(ref w, id, amount), NetworkDelivery.ReliableFragmentedSequenced);
         }
     }
 
     // ----- Explosions -----
     public void BroadcastExplosion(Vector3 center, float radius, float centerDamage, float edgeDamage)
     {
-        session.Send(NetMsg.Effect, (ref FastBufferWriter w) => WriteExplosion(ref w, center, radius, centerDamage, edgeDamage), NetworkDelivery.ReliableFragmentedSequenced);
+        session.Send(NetMsg.Explosion, (ref FastBufferWriter w) => WriteExplosion(ref w, center, radius, centerDamage, edgeDamage), NetworkDelivery.ReliableFragmentedSequenced);
     }
 
     private static void WriteExplosion(ref FastBufferWriter w, Vector3 center, float radius, float centerDamage, float edgeDamage)
@@ -493,7 +493,7 @@ public class NetActors : MonoBehaviour
         r.ReadValueSafe(out float edgeDamage);
         if (session.Manager.IsHost)
         {
-            session.Send(NetMsg.Effect, (ref FastBufferWriter w) => WriteExplosion(ref w, center, radius, centerDamage, edgeDamage), NetworkDelivery.ReliableFragmentedSequenced, sender);
+            session.Send(NetMsg.Explosion, (ref FastBufferWriter w) => WriteExplosion(ref w, center, radius, centerDamage, edgeDamage), NetworkDelivery.ReliableFragmentedSequenced, sender);
         }
         Explosion.PlayRemote(center, radius, centerDamage, edgeDamage);
     }

@@ -31,11 +31,11 @@ public enum NetMsg : byte
     Scoreboard,
 
     // Turrets, barricades, mines, soldiers and drones (NetActors)
-    Structure,
-    StructureRequest,
-    Actor,
+    ActorInfo,
+    ActorRemove,
+    ActorDamage,
     ActorSnapshot,
-    Effect,
+    Explosion,
 
     // Zombies (NetZombies)
     ZombieSpawn,
