@@ -93,7 +93,7 @@ public class NetSession : MonoBehaviour
             BroadcastRoster();
         }
         else
-            SendTo(0, NetMsg.PlayerName, (ref FastBufferWriter w) => w.WriteValueSafe(name), NetworkDelivery.ReliableFragmentedSequenced);
+            SendTo(NetworkManager.ServerClientId, NetMsg.PlayerName, (ref FastBufferWriter w) => w.WriteValueSafe(name), NetworkDelivery.ReliableFragmentedSequenced);
     }
 
     private void OnPlayerName(ulong sender, FastBufferReader r)
