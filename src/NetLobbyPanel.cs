@@ -47,8 +47,6 @@ public class NetLobbyPanel : MonoBehaviour
     Difficulty difficulty = Difficulty.Normal;
     bool busy;
 
-    const ulong NetworkHostId = 0;
-
     /// <summary>
     /// Bir düzenleme alanı odaklıyken true olur.
     /// </summary>
@@ -172,7 +170,7 @@ public class NetLobbyPanel : MonoBehaviour
         // Only the host sees map and difficulty, because they come from this panel's own
         // selection, which a client never makes.
         players.text = host
-            ? $"{session.PlayerCount}/4 oyuncu · {GameMaps.All[map].Title} · {DifficultyName(difficulty)}"
+            ? $"{session.PlayerCount}/{NetSession.MaxPlayers} oyuncu · {GameMaps.All[map].Title} · {DifficultyName(difficulty)}"
             : "Oda sahibinin başlatması bekleniyor...";
         playerList.text = PlayerListText(session);
         startButton.SetActive(host);
@@ -244,7 +242,7 @@ public class NetLobbyPanel : MonoBehaviour
         {
             sb.Append("• ").Append(session.NameOf(id));
             // The host is taken to be client id 0. The host's own row gets both tags.
-            if (id == NetworkHostId) sb.Append("  <color=#9E9E9E>(oda sahibi)</color>");
+            if (id == NetworkManager.ServerClientId) sb.Append("  <color=#9E9E9E>(oda sahibi)</color>");
             if (id == session.LocalId) sb.Append("  <color=#9E9E9E>(sen)</color>");
             sb.Append('\n');
         }
