@@ -146,13 +146,13 @@ public class NetSession : MonoBehaviour
 
         Application.runInBackground = true;  // uygulama arka plana geçse bile bağlantı kopmaz
 
-        var host = new GameObject("NetSession");
-        DontDestroyOnLoad(host);
-        var session = host.AddComponent<NetSession>();
+        var sessionObject = new GameObject("NetSession");
+        DontDestroyOnLoad(sessionObject);
+        var session = sessionObject.AddComponent<NetSession>();
         Instance = session;
 
-        session.Manager = host.AddComponent<NetworkManager>();
-        var transport = host.AddComponent<UnityTransport>();
+        session.Manager = sessionObject.AddComponent<NetworkManager>();
+        var transport = sessionObject.AddComponent<UnityTransport>();
         // 10 sn: mobil internet kısa koptuğunda oturum atmasın.
         transport.DisconnectTimeoutMS = 10000;
         // Scene management is off, so every peer loads scenes itself in Begin. ConnectionData
