@@ -111,19 +111,19 @@ public class NetTestBot : MonoBehaviour
     }
 
     /// <summary>Oyun sahnelerinde robotu koşullu ekler; normal oyunda hiçbir şey yapmaz.</summary>
-    public static void AttachIfRequested(GameObject host)
+    public static void AttachIfRequested(GameObject target)
     {
         string[] args = Environment.GetCommandLineArgs();
-        if (Array.IndexOf(args, "-netBot") >= 0) host.AddComponent<NetTestBot>();
+        if (Array.IndexOf(args, "-netBot") >= 0) target.AddComponent<NetTestBot>();
         if (Array.IndexOf(args, "-netBoard") >= 0) NetScoreboard.ForceVisible = true;
-        int gs = Array.IndexOf(args, "-netGameShot");
+        int index = Array.IndexOf(args, "-netGameShot");
         // Needs both a path and a delay after the flag; otherwise no screenshot is taken.
-        if (gs >= 0 && gs + 2 < args.Length)
+        if (index >= 0 && index + 2 < args.Length)
         {
-            var go = new GameObject("NetGameShot").AddComponent<GameShot>();
-            go.Path = args[gs + 1];
+            var shot = new GameObject("NetGameShot").AddComponent<GameShot>();
+            shot.Path = args[index + 1];
             // Invariant culture, so "1.5" parses the same on every system locale.
-            go.Delay = float.Parse(args[gs + 2], System.Globalization.CultureInfo.InvariantCulture);
+            shot.Delay = float.Parse(args[index + 2], System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 
