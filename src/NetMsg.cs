@@ -13,8 +13,8 @@ public enum NetMsg : byte
     // Battle (NetGame)
     SceneReady,
     GameGo,
-    SceneObject,
-    SpecialWaveState,
+    SceneOp,
+    PowerUp,
     PlayerState,
     PlayerShot,
     DamagePlayer,
@@ -31,11 +31,11 @@ public enum NetMsg : byte
     Scoreboard,
 
     // Turrets, barricades, mines, soldiers and drones (NetActors)
-    Structure,
-    StructureRequest,
-    Actor,
+    ActorInfo,
+    ActorRemove,
+    ActorDamage,
     ActorSnapshot,
-    Effect,
+    Explosion,
 
     // Zombies (NetZombies)
     ZombieSpawn,
