@@ -195,7 +195,7 @@ public class MainMenu : MonoBehaviour
         AdminMode.Toggle();
         RefreshMapTexts();
         // When leaving admin mode relocks the chosen map, the choice falls back to map 0.
-        if (!IsMapAvailable(map)) map = NewGame;
+        if (!IsMapAvailable(map)) map = 0;
     }
 
     private void RefreshMapTexts()
@@ -271,13 +271,12 @@ public class MainMenu : MonoBehaviour
             Select(next);
             return;
         }
-        // Multiplayer and achievements have no row navigation; NewGame doubles as the zero row
-        // count here.
+        // Multiplayer and achievements have no row navigation.
         int rows =
             selected == NewGame ? StartRowIndex + 1 :
             selected == Continue ? continueRows.Length :
-            selected == Settings ? settingRows.Length : NewGame;
-        if (rows == NewGame) return;
+            selected == Settings ? settingRows.Length : 0;
+        if (rows == 0) return;
         do
         {
             panelIndex = (panelIndex + step + rows) % rows;
@@ -396,7 +395,7 @@ public class MainMenu : MonoBehaviour
     private static string SaveScene(SaveData save)
     {
         // Saves without a scene name load map 0's scene.
-        return string.IsNullOrEmpty(save.scene) ? GameMaps.All[NewGame].Scene : save.scene;
+        return string.IsNullOrEmpty(save.scene) ? GameMaps.All[0].Scene : save.scene;
     }
 
     private static string SaveMapTitle(SaveData save)
