@@ -179,7 +179,7 @@ public class GameSaver : MonoBehaviour
         {
             // The || short-circuits, so RestoreTurret runs only when the spot is free. A blocked
             // spot or a failed restore refunds the turret's total spend.
-            if (InsideMap(new Vector3(turretData.x, turretData.y, turretData.z), turretCheckHalfSize) ||
+            if (IsBlocked(new Vector3(turretData.x, turretData.y, turretData.z), turretCheckHalfSize) ||
                 !turretManager.RestoreTurret(turretData))
                 refunded += turretData.totalSpent;
         }
@@ -187,7 +187,7 @@ public class GameSaver : MonoBehaviour
         if (data.barricades != null)
             foreach (var barricadeData in data.barricades)
             {
-                if (InsideMap(new Vector3(barricadeData.x, barricadeData.y, barricadeData.z), barricadeCheckHalfSize))
+                if (IsBlocked(new Vector3(barricadeData.x, barricadeData.y, barricadeData.z), barricadeCheckHalfSize))
                     refunded += barricadeManager.GetPrice((BarricadeType)barricadeData.type);
                 else barricadeManager.RestoreBarricade(barricadeData);
             }
@@ -216,7 +216,7 @@ public class GameSaver : MonoBehaviour
                 var spawnAt = new Vector3(soldierData.x, soldierData.y, soldierData.z);
                 // Soldiers use the barricade box size. A blocked soldier goes 1.5 units to the
                 // player's right and keeps its saved health.
-                if (InsideMap(spawnAt, barricadeCheckHalfSize)) spawnAt = player.position + player.right * 1.5f;
+                if (IsBlocked(spawnAt, barricadeCheckHalfSize)) spawnAt = player.position + player.right * 1.5f;
                 soldierManager.Spawn((SoldierType)soldierData.type, spawnAt, soldierData.health);
             }
     }
@@ -252,7 +252,7 @@ public class GameSaver : MonoBehaviour
     [SerializeField] private Vector3 barricadeCheckHalfSize = new Vector3(0.4f, 0.5f, 0.4f);
 
     /// <summary>Noktanın tabanından yukarı doğru kutu; herhangi bir engel girerse içeride sayılır.</summary>
-    private bool InsideMap(Vector3 groundPoint, Vector3 halfSize)
+    private bool IsBlocked(Vector3 groundPoint, Vector3 halfSize)
     {
         // The box is lifted by its half height plus 0.1, so its bottom is 0.1 above the point and
         // the floor under it is not hit. With half height 0.5 the box spans 0.1 to 1.1. True means
