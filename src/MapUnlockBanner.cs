@@ -27,7 +27,7 @@ public class MapUnlockBanner : MonoBehaviour
     {
         // Borrows the font of any TMP text in the scene; if none exists, the label keeps the
         // TextMeshPro default font.
-        TMP_Text font = FindAnyObjectByType<TMP_Text>();
+        TMP_Text fontSource = FindAnyObjectByType<TMP_Text>();
         GameObject go = new GameObject("MapUnlockBanner");
         Canvas canvas = go.AddComponent<Canvas>();
         canvas.renderMode = RenderMode.ScreenSpaceOverlay;
@@ -45,7 +45,7 @@ public class MapUnlockBanner : MonoBehaviour
         rect.anchorMin = rect.anchorMax = new Vector2(0.5f, 0.72f);
         rect.sizeDelta = new Vector2(1400, 200);
         TextMeshProUGUI label = textGo.AddComponent<TextMeshProUGUI>();
-        if (font != null) label.font = font.font;
+        if (fontSource != null) label.font = fontSource.font;
         label.alignment = TextAlignmentOptions.Center;
         label.fontSize = 56;
         label.fontStyle = FontStyles.Bold;

@@ -39,7 +39,7 @@ public class TutorialHints : MonoBehaviour
     private static TutorialHints Create()
     {
         // Borrows the font of any TMP text in the scene, as MapUnlockBanner does.
-        TMP_Text font = FindAnyObjectByType<TMP_Text>();
+        TMP_Text fontSource = FindAnyObjectByType<TMP_Text>();
         GameObject go = new GameObject("TutorialHints");
         Canvas canvas = go.AddComponent<Canvas>();
         canvas.renderMode = RenderMode.ScreenSpaceOverlay;
@@ -56,7 +56,7 @@ public class TutorialHints : MonoBehaviour
         rect.anchorMin = rect.anchorMax = new Vector2(0.5f, 0.3f);
         rect.sizeDelta = new Vector2(1400, 240);
         TextMeshProUGUI text = textGo.AddComponent<TextMeshProUGUI>();
-        if (font != null) text.font = font.font;
+        if (fontSource != null) text.font = fontSource.font;
         text.alignment = TextAlignmentOptions.Center;
         text.fontSize = 34;
         text.fontStyle = FontStyles.Bold;
