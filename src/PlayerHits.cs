@@ -12,13 +12,13 @@ public static class PlayerHits
         // Hasar başka yere yönlendiriliyorsa bildirim yapılmaz.
         float before = health.CurrentHealth;
         // This is captured before the hit, so reporting follows the state at hit time.
-        bool dealInterception = health.DamageInterceptor == null;
+        bool notIntercepted = health.DamageInterceptor == null;
         Active = true;
         try { health.TakeDamage(damage); }
         finally { Active = false; }
         // The reported damage is the actual health drop, after armor and the clamp at zero: 30
         // damage on 10 health reports 10. The before > 0 check keeps a hit on already-empty health
         // from counting as a kill.
-        if (dealInterception) Dealt?.Invoke(health, before - health.CurrentHealth, health.IsDead && before > 0f);
+        if (notIntercepted) Dealt?.Invoke(health, before - health.CurrentHealth, health.IsDead && before > 0f);
     }
 }
