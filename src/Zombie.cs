@@ -98,7 +98,7 @@ public class Zombie : MonoBehaviour
 
     public string AttackSoundName =>
         name.StartsWith("Zombie_Spider") || name.Contains("Arachnid")
-            ? $"spider"
+            ? "spider"
             : "zombie";
 
     /// <summary>Replica tarafında server'dan gelen hareket hızı.</summary>
@@ -378,7 +378,7 @@ public class Zombie : MonoBehaviour
                 Instantiate(rangedProjectile, transform.position + Vector3.up * 1.5f, Quaternion.identity);
             glob.Launch(target.transform.position + Vector3.up * 0.5f, attackDamage);
             Sfx.Zombie(
-                $"zmb_spit",
+                "zmb_spit",
                 transform.position, 0.7f, Sfx.ZombiePriority.Attack, cooldown: 0.1f, pitchAmount: 0.12f);
         }
         else

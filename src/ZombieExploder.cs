@@ -49,7 +49,7 @@ public class ZombieExploder : MonoBehaviour
     /// <summary> Fitil: gövde şişer ve kırmızı yanıp söner </summary>
     private IEnumerator BurnFuse()
     {
-        Sfx.Zombie($"zmb_exploder_fuse", transform.position, 0.6f, Sfx.ZombiePriority.Attack, cooldown: 0.1f, pitchAmount: 0.12f);
+        Sfx.Zombie("zmb_exploder_fuse", transform.position, 0.6f, Sfx.ZombiePriority.Attack, cooldown: 0.1f, pitchAmount: 0.12f);
 
         // Şişirilecek gövde ZombieVisual'dan alınır
         model = GetComponent<ZombieVisual>().Model;
@@ -108,7 +108,7 @@ public class ZombieExploder : MonoBehaviour
     
         else
         {
-            Sfx.Zombie($"zmb_exploder_fuse", transform.position, 0.6f, Sfx.ZombiePriority.Attack, cooldown: 0.1f, pitchAmount: 0.12f);
+            Sfx.Zombie("zmb_exploder_fuse", transform.position, 0.6f, Sfx.ZombiePriority.Attack, cooldown: 0.1f, pitchAmount: 0.12f);
             yield return new WaitForSeconds(delay);
         }
 
