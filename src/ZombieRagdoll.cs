@@ -188,29 +188,29 @@ public class ZombieRagdoll : MonoBehaviour
             // the tuple.
             if (bone == HumanBodyBones.Hips) continue;
             // Bones not listed below keep ±30° twist and 30° swing.
-            float low = -30f, high = 30f, a1 = 30f, a2 = 30f;
+            float low = -30f, high = 30f, swing1 = 30f, swing2 = 30f;
             Vector3 axis = right, swing = forward;
             switch (bone)
             {
                 case HumanBodyBones.LeftLowerLeg:
                 case HumanBodyBones.RightLowerLeg:
-                    low = -5f; high = 120f; a1 = 5f; a2 = 5f; break;
+                    low = -5f; high = 120f; swing1 = 5f; swing2 = 5f; break;
                 case HumanBodyBones.LeftUpperLeg:
                 case HumanBodyBones.RightUpperLeg:
-                    low = -90f; high = 25f; a1 = 30f; a2 = 15f; break;
+                    low = -90f; high = 25f; swing1 = 30f; swing2 = 15f; break;
                 case HumanBodyBones.Spine:
-                    low = -35f; high = 35f; a1 = 20f; a2 = 20f; break;
+                    low = -35f; high = 35f; swing1 = 20f; swing2 = 20f; break;
                 case HumanBodyBones.Head:
-                    low = -40f; high = 40f; a1 = 30f; a2 = 30f; break;
+                    low = -40f; high = 40f; swing1 = 30f; swing2 = 30f; break;
                 case HumanBodyBones.LeftUpperArm:
                 case HumanBodyBones.RightUpperArm:
-                    axis = forward; swing = up; low = -80f; high = 60f; a1 = 80f; a2 = 50f; break;
+                    axis = forward; swing = up; low = -80f; high = 60f; swing1 = 80f; swing2 = 50f; break;
                 case HumanBodyBones.LeftLowerArm:
                     // The lower-arm twist ranges mirror each other because both use the same world
                     // up axis.
-                    axis = up; swing = forward; low = -10f; high = 120f; a1 = 10f; a2 = 10f; break;
+                    axis = up; swing = forward; low = -10f; high = 120f; swing1 = 10f; swing2 = 10f; break;
                 case HumanBodyBones.RightLowerArm:
-                    axis = up; swing = forward; low = -120f; high = 10f; a1 = 10f; a2 = 10f; break;
+                    axis = up; swing = forward; low = -120f; high = 10f; swing1 = 10f; swing2 = 10f; break;
             }
             Transform part = a.GetBoneTransform(bone);
             CharacterJoint joint = part.gameObject.AddComponent<CharacterJoint>();
@@ -222,8 +222,8 @@ public class ZombieRagdoll : MonoBehaviour
             joint.swingAxis = part.InverseTransformDirection(swing).normalized;
             joint.lowTwistLimit = new SoftJointLimit { limit = low };
             joint.highTwistLimit = new SoftJointLimit { limit = high };
-            joint.swing1Limit = new SoftJointLimit { limit = a1 };
-            joint.swing2Limit = new SoftJointLimit { limit = a2 };
+            joint.swing1Limit = new SoftJointLimit { limit = swing1 };
+            joint.swing2Limit = new SoftJointLimit { limit = swing2 };
         }
     }
 
