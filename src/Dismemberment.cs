@@ -156,10 +156,10 @@ public static class Dismemberment
             mesh.SetTriangles(template.submeshTriangles[s], s, false);
         mesh.RecalculateBounds();
 
-        Material[] renderers = skin.sharedMaterials;
+        Material[] skinMaterials = skin.sharedMaterials;
         Material[] materials = new Material[template.submeshIndices.Length];
         for (int i = 0; i < materials.Length; i++)
-            materials[i] = renderers[Mathf.Min(template.submeshIndices[i], renderers.Length - 1)];
+            materials[i] = skinMaterials[Mathf.Min(template.submeshIndices[i], skinMaterials.Length - 1)];
 
         GameObject piece = new GameObject("SeveredLimb");
         Transform modelTransform = skin.transform;
@@ -193,13 +193,13 @@ public static class Dismemberment
             List<int> kept = new List<int>();
             for (int t = 0; t + 2 < triangles.Length; t += 3)
             {
-                int operating = 0;
+                int limbCorners = 0;
                 for (int c = 0; c < 3; c++)
                     if (weights.Length > triangles[t + c] && limbSubtree[weights[triangles[t + c]].boneIndex0])
-                        operating++;
+                        limbCorners++;
                 // A triangle goes with the limb when at least 2 of its 3 corners do, so triangles
                 // across the cut follow their majority.
-                if (operating < 2) continue;
+                if (limbCorners < 2) continue;
 
                 for (int c = 0; c < 3; c++)
                 {
