@@ -361,8 +361,8 @@ public class WaveManager : MonoBehaviour
         }
 
         // Ek türlerin toplamı, ilk türe en az eşit pay kalacak kadar en kalabalık türden kırpılır.
-        int floor = basicZombies - basicZombies / used;
-        while (extraTotal > floor)
+        int maxExtra = basicZombies - basicZombies / used;
+        while (extraTotal > maxExtra)
         {
             // Trimming starts at type 1 and always cuts the currently largest extra type, one at a
             // time.
@@ -427,12 +427,12 @@ public class WaveManager : MonoBehaviour
         nextSpawnPointIndex = 0;
     }
 
-    private static void Shuffle(List<Transform> array, int start, int end)
+    private static void Shuffle(List<Transform> list, int start, int end)
     {
         for (int i = end - 1; i > start; i--)
         {
             int j = Random.Range(start, i + 1);
-            (array[i], array[j]) = (array[j], array[i]);
+            (list[i], list[j]) = (list[j], list[i]);
         }
     }
 
