@@ -126,12 +126,12 @@ public class MineManager : MonoBehaviour
         StopCarrying();
 
         mine.transform.position = previewPoint;
-        Vector3 toPlayer = previewPoint - playerMovement.transform.position;
-        toPlayer.y = 0f;
+        Vector3 away = previewPoint - playerMovement.transform.position;
+        away.y = 0f;
         // Rotation is skipped when the player stands within 0.1 units of the point, because there
         // is no usable facing direction there.
-        if (toPlayer.sqrMagnitude > 0.01f)
-            mine.transform.rotation = Quaternion.LookRotation(toPlayer);
+        if (away.sqrMagnitude > 0.01f)
+            mine.transform.rotation = Quaternion.LookRotation(away);
         mine.SetPlaced(true);
     }
 
