@@ -175,7 +175,7 @@ public class Turret : MonoBehaviour
         SetModelsActive(teslaModels, wanted);
         SetModelsActive(freezeModels, wanted);
         // SetUpStream runs before currentModel is reassigned, so it looks up the new muzzle itself
-        // through currentModelMuzzle instead of reading currentModel, which still holds the
+        // through NewModelMuzzle instead of reading currentModel, which still holds the
         // previous model here.
         SetUpStream();
         currentModel = wanted;
@@ -503,13 +503,13 @@ public class Turret : MonoBehaviour
 
         bool flame = Weapon == TurretWeapon.Flame;
         stream = LightningArc.CreateStream(
-            currentModelMuzzle(),
+            NewModelMuzzle(),
             flame ? new Color(1f, 0.55f, 0.15f) : new Color(0.55f, 0.85f, 1f),
             flame ? Stats.Range : 2.5f,
             flame ? Stats.SpreadAngle * 0.5f : 80f);
     }
 
-    private Transform currentModelMuzzle()
+    private Transform NewModelMuzzle()
     {
         Model[] models = ModelsFor(Weapon);
         return models[Mathf.Clamp(ArmorLevel, 0, models.Length - 1)].muzzles[0];
