@@ -423,10 +423,9 @@ public class Turret : MonoBehaviour
             return;
         }
 
-        ExtraContent content = ExtraContent.Instance;
         Transform muzzle = currentModel.muzzles[nextMuzzle];
         nextMuzzle = (nextMuzzle + 1) % currentModel.muzzles.Length;
-        Instantiate(content.RocketPrefab, muzzle.position, Quaternion.LookRotation(head.forward))
+        Instantiate(ExtraContent.Instance.RocketPrefab, muzzle.position, Quaternion.LookRotation(head.forward))
             .Launch(target.transform.position);
         Sfx.At("tur_rocket", muzzle.position, 0.8f, 4, 0.03f, 0.06f);
     }
