@@ -369,12 +369,11 @@ public class TurretMenu : BenchMenu
         basePriceText.text   = $"${basePrice}";
         modulePriceText.text = $"${modules}";
 
-        int price = turretManager.GetBuildPrice(selectedWeapon, LaserChosen);
-        buildPriceText.text   = $"${price}";
+        buildPriceText.text   = $"${buildPrice}";
         // The button checks the manager's CanBuild and the player's money. GetBuildHint gives the
         // text reason for a blocked build.
-        buildButton.interactable = turretManager.CanBuild && wallet.CanAfford(price);
-        buildHintText.text = GetBuildHint(config, price);
+        buildButton.interactable = turretManager.CanBuild && wallet.CanAfford(buildPrice);
+        buildHintText.text = GetBuildHint(config, buildPrice);
     }
 
     private static string WeaponTag(TurretWeapon weapon)
