@@ -175,7 +175,7 @@ public class Turret : MonoBehaviour
         SetModelsActive(teslaModels, wanted);
         SetModelsActive(freezeModels, wanted);
         // SetUpStream runs before currentModel is reassigned, so it looks up the new muzzle itself
-        // through currentModelMuzzle instead of reading currentModel, which still holds the
+        // through NewModelMuzzle instead of reading currentModel, which still holds the
         // previous model here.
         SetUpStream();
         currentModel = wanted;
@@ -423,10 +423,9 @@ public class Turret : MonoBehaviour
             return;
         }
 
-        ExtraContent content = ExtraContent.Instance;
         Transform muzzle = currentModel.muzzles[nextMuzzle];
         nextMuzzle = (nextMuzzle + 1) % currentModel.muzzles.Length;
-        Instantiate(content.RocketPrefab, muzzle.position, Quaternion.LookRotation(head.forward))
+        Instantiate(ExtraContent.Instance.RocketPrefab, muzzle.position, Quaternion.LookRotation(head.forward))
             .Launch(target.transform.position);
         Sfx.At("tur_rocket", muzzle.position, 0.8f, 4, 0.03f, 0.06f);
     }
@@ -503,13 +502,13 @@ public class Turret : MonoBehaviour
 
         bool flame = Weapon == TurretWeapon.Flame;
         stream = LightningArc.CreateStream(
-            currentModelMuzzle(),
+            NewModelMuzzle(),
             flame ? new Color(1f, 0.55f, 0.15f) : new Color(0.55f, 0.85f, 1f),
             flame ? Stats.Range : 2.5f,
             flame ? Stats.SpreadAngle * 0.5f : 80f);
     }
 
-    private Transform currentModelMuzzle()
+    private Transform NewModelMuzzle()
     {
         Model[] models = ModelsFor(Weapon);
         return models[Mathf.Clamp(ArmorLevel, 0, models.Length - 1)].muzzles[0];
