@@ -89,31 +89,31 @@ public class SoldierCommander : MonoBehaviour
         }
 
         // A soldier under the cursor takes precedence over the ground behind it.
-        Soldier picked2 = PickSoldier();
-        if (picked2 == selected)
+        Soldier clicked = PickSoldier();
+        if (clicked == selected)
         {
             Deselect();
             return;
         }
 
-        if (picked2 != null)
+        if (clicked != null)
         {
             // Sağlıkçı değilse seçim tıklanan askere geçer
             if (!selected.IsMedic)
             {
-                Select(picked2);
+                Select(clicked);
                 return;
             }
 
             // Sağlıkçı yalnız canı eksik askere gönderilir
-            if (!picked2.IsDamaged)
+            if (!clicked.IsDamaged)
             {
                 return;
             }
 
             // The selection is dropped after the heal order, so the next click starts again in
             // Gameplay mode.
-            selected.Heal(picked2);
+            selected.Heal(clicked);
             Deselect();
             return;
         }
