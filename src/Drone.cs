@@ -100,8 +100,8 @@ public class Drone : MonoBehaviour
         // A proxy runs without a player; a non-proxy drone with no player does nothing.
         if (health.IsDead || (player == null && !IsProxy)) return;
 
-        Vector3 shadePosition = IsProxy ? proxyPosition : FollowPoint();
-        transform.position = Vector3.SmoothDamp(transform.position, shadePosition, ref velocity, config.FollowSmoothTime);
+        Vector3 followPosition = IsProxy ? proxyPosition : FollowPoint();
+        transform.position = Vector3.SmoothDamp(transform.position, followPosition, ref velocity, config.FollowSmoothTime);
 
         // Retargets on the interval, and also at once when the target is destroyed, dead or out of
         // range.
