@@ -41,9 +41,9 @@ public class DroneManager : MonoBehaviour
     private void OnGameEnded()
     {
         // Disables only the Drone components so they stop updating; the objects stay in the scene.
-        foreach (var slot in slots)
+        foreach (var drone in slots)
         {
-            if (slot != null) slot.enabled = false;
+            if (drone != null) drone.enabled = false;
         }
     }
 
